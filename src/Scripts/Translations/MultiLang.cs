@@ -1,0 +1,14 @@
+// A text in several languages (the game's own code); only English is set, and it reads as a string.
+using System;
+
+[Serializable]
+public class MultiLang
+{
+    public string English = "";
+
+    // the text in the current language; English is the only one
+    public static implicit operator string(MultiLang text)
+    {
+        return text == null ? null : text.English;
+    }
+}

@@ -1,0 +1,8 @@
+// namespace Stores: Translation.cs imports it and uses nothing from it.
+namespace Stores
+{
+    // C# only knows a namespace that holds a type, so `using Stores;` needs this placeholder.
+    internal static class StoresPlaceholder
+    {
+    }
+}

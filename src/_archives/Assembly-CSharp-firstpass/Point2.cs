@@ -1,0 +1,15 @@
+// A pair of ints (the game's own code), such as a grid's column and row counts.
+using System;
+
+[Serializable]
+public struct Point2
+{
+    public int X;
+    public int Y;
+
+    public Point2(int x, int y)
+    {
+        X = x;
+        Y = y;
+    }
+}
