@@ -6,8 +6,14 @@ public static class Program
 {
     public static void Main()
     {
+        Start();
+        TypedInput.Run(Console.In, Console.Out);
+    }
+
+    // Loads the scene and runs its first frame, as Unity does when the player starts the game.
+    public static void Start()
+    {
         Engine.LoadScene(SceneBuilder.Build);
         Engine.Frame();
-        TypedInput.Run(Console.In, Console.Out);
     }
 }

@@ -1,0 +1,42 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+namespace TurretFusion.Tests
+{
+    // Starts the game as the program does (the scene code, then the typed input) in a data folder of its own.
+    public static class GameRun
+    {
+        public static string DataFolder { get; private set; }
+
+        public static Game Game
+        {
+            get { return Scene.Instance.Game; }
+        }
+
+        public static void StartNew()
+        {
+            DataFolder = Path.Combine(Path.GetTempPath(), "turretfusion-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(DataFolder);
+            Environment.SetEnvironmentVariable("TURRETFUSION_DATA", DataFolder);
+            Engine.Reset();
+            Program.Start();
+        }
+
+        // Quits, then starts the program again on the same data folder.
+        public static void Restart()
+        {
+            Do("quit");
+            Engine.Reset();
+            Program.Start();
+        }
+
+        public static string Do(string command)
+        {
+            var answer = TypedInput.Execute(command);
+            Assert.DoesNotContain("error", answer);
+            return answer;
+        }
+    }
+}
