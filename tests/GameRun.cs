@@ -8,7 +8,10 @@ namespace TurretFusion.Tests
     // Starts the game as the program does (the scene code, then the typed input) in a data folder of its own.
     public static class GameRun
     {
-        public static string DataFolder { get; private set; }
+        public static string DataFolder
+        {
+            get { return Environment.GetEnvironmentVariable("TURRETFUSION_DATA"); }
+        }
 
         public static Game Game
         {
@@ -17,9 +20,9 @@ namespace TurretFusion.Tests
 
         public static void StartNew()
         {
-            DataFolder = Path.Combine(Path.GetTempPath(), "turretfusion-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(DataFolder);
-            Environment.SetEnvironmentVariable("TURRETFUSION_DATA", DataFolder);
+            var folder = Path.Combine(Path.GetTempPath(), "turretfusion-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            Environment.SetEnvironmentVariable("TURRETFUSION_DATA", folder);
             Engine.Reset();
             Program.Start();
         }

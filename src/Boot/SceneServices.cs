@@ -8,9 +8,10 @@ using UnityEngine.Purchasing;
 //
 // Offers, in the order the Upgrades tab lists them (the tutorial's hand points at the second card, which must be the
 // first drop-pod upgrade): offline collection, drop pods, drop quality, production (for good, and for an hour), daily
-// coins, drag-to-open (free), combo fusions, and the two rewards of the rewarded-ad task. At most nine cards show at
-// once, as many as the tab has room for. The In-App tab lists the real-money offers and the rewards the four social
-// tasks bind to (at most eight cards). Promo codes, the Konami codes and the mission reward are in no tab.
+// coins, drag-to-open (free), combo fusions, the supplies (a turret, biomass, coins, doubling), and the two rewards of
+// the rewarded-ad task. At most twelve cards show at once, as many as the tab has room for. The In-App tab lists the
+// real-money offers and the rewards the four social tasks bind to (at most eight cards). Promo codes, the Konami codes
+// and the mission reward are in no tab.
 public static partial class SceneBuilder
 {
     const string AppId = "com.examplestudio.turretfusion";
@@ -149,6 +150,22 @@ public static partial class SceneBuilder
         combo.Requirements.RequiredTowerLevel = 3;
         Setting(combo, false);
         list.Add(combo);
+
+        // Supplies, bought again and again: one offer for each grant command that no upgrade above has.
+        var supply = Offer(parent, "SupplyDrop", "Supply drop", "A turret of your newest kind and 2 coins.", "2k biomass", "tower", "coins=2");
+        supply.BiomassCost = 2000;
+        list.Add(supply);
+
+        var crate = Offer(parent, "BiomassCrate", "Biomass crate", "5,000 biomass.", "3 coins", "biomaas=5000");
+        crate.CoinCost = 3;
+        list.Add(crate);
+
+        // Poor value while there is little to double.
+        var windfall = Offer(parent, "Windfall", "Windfall", "Double your biomass and your coins.", "10 coins", "biomassX=2", "coinsX=2");
+        windfall.CoinCost = 10;
+        windfall.Recommendations.RequiredBiomass = 10000;
+        windfall.Recommendations.RequiredCoins = 20;
+        list.Add(windfall);
 
         // Listed only while the rewarded-ad task is bound to them ("Watch ad", then "Claim"); one at a time.
         var adBoost = Offer(parent, "AdProdBoost", "Ad boost", "{{Action}} to double production for 4 hours.", "Watch ad", "prodbonus=2,4");

@@ -388,7 +388,8 @@ public static partial class SceneBuilder
 
         var restore = Pin(UINode("RestorePanel", tab, 0, 0, 310, 120), TopCentre, 375, -150);
         inAppShop.RestorePurchasesPanel = restore;
-        MakeButton("BTN_Restore", restore, "Restore", 0, 0, 290, 100, inAppShop.RestorePurchases);
+        // The button sits beside the panel, not in it: off Apple it answers "Cannot restore purchases on ..." (UISInApp:66).
+        Pin((RectTransform)MakeButton("BTN_Restore", tab, "Restore", 0, 0, 290, 100, inAppShop.RestorePurchases).transform, TopCentre, 375, -150);
 
         VerticalLayoutGroup layout;
         var list = ListParent(tab, 210, TabHeight - 210, "Offers", out layout);
@@ -601,6 +602,7 @@ public static partial class SceneBuilder
         settingsUI.TGL_ScreenShake = MakeToggle("TGL_ScreenShake", panel, "Screen shake", 20);
         settingsUI.TGL_ScreenShake.onValueChanged.AddListener(settingsUI.ScreenShake_Changed);
         settingsUI.TGL_BannerNotif = MakeToggle("TGL_BannerNotif", panel, "Notifications", -110);
+        settingsUI.TGL_BannerNotif.isOn = true; // as Settings starts: opening the panel asks for nothing
         settingsUI.TGL_BannerNotif.onValueChanged.AddListener(settingsUI.Notifications_Changed);
         settingsUI.TGL_BannerAds = MakeToggle("TGL_BannerAds", panel, "Banner ads (+20% biomass)", -240);
         settingsUI.TGL_BannerAds.onValueChanged.AddListener(settingsUI.BannerAds_Changed);
@@ -653,7 +655,7 @@ public static partial class SceneBuilder
 
         dlgCoinPurchase = ConfirmDialog<DLG_Confirm>("DLG_CoinPurchase", "Spend coins?", "Buy this turret with coins?");
         dlgLocalDisabled = ConfirmDialog<DLG_Confirm>("DLG_LocalDisabled", "Local save disabled",
-            "This save comes from a newer version of the game. Keep playing with local saving off?");
+            "This save comes from a newer version of the game, so local saving is off. Save over it with this version?");
         dlgEnableBannerAds = ConfirmDialog<DLG_Confirm>("DLG_EnableBannerAds", "Banner ads",
             "Turn on banner ads to make 20% more biomass?");
 

@@ -538,7 +538,7 @@ public class Game : MonoBehaviour
                 {
                     nextTime = hourEnd;
 
-                    if (stage.BoxDropper != null && stage.GetAvailableSlot() != null)
+                    if (stage.BoxDropper != null && stage.BoxDropper.AllowDrop && stage.GetAvailableSlot() != null)
                     {
                         nextTime = Mathf.Min(nextTime, stepTime + stage.BoxDropper.GetTimeTillDrop());
                     }

@@ -312,7 +312,7 @@ public class UIGame : UIPage
 
     public void SetStage (int stageId) {
         int curId = Game.Stages.IndexOf(Game.Stage);
-        if (curId != stageId) {
+        if (curId != stageId && stageId <= Game.GetUnlockedStageId()) {
             Game.SetStage(Game.Stages[stageId]);
         }
     }

@@ -321,7 +321,7 @@ public class UIShop : UITab
 
         if (isTask)
         {
-            Invoke("RefreshList", 1);
+            // the task's own callback refreshes the list a second after its result
         }
         else
         {

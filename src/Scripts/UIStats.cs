@@ -60,7 +60,7 @@ public class UIStats : UITab
         StatItems[1].TXT_Value.text = stats.TotalMerges.ToString();
         TimeSpan ts = stats.FastestRoundRestart;
         StatItems[2].TXT_Value.text = ts == TimeSpan.Zero ? "--- " :
-                (ts.TotalDays > 1 ? ts.TotalDays.ToString("0") + "d " : string.Empty) +
+                (ts.Days > 0 ? ts.Days + "d " : string.Empty) +
                 (ts.Hours > 0 ? ts.Hours + "h " : string.Empty) +
                 ts.Minutes.ToString("00") + "m"
                 ;

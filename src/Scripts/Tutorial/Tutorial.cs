@@ -1203,6 +1203,11 @@ public class Tutorial : MonoBehaviour
     public void ResetToFactory()
     {
         tutorialId = 0;
+        if (hand != null)
+        {
+            Destroy(hand.Hand.gameObject);
+            hand = null;
+        }
         Start();
     }
 

@@ -16,6 +16,7 @@ public class UIRewardOverlay : MonoBehaviour
     {
         Task.BeginDlg(result =>
         {
+            Task.CompleteCount++;
             Task.ClaimedCount++;
 
             if (result)

@@ -170,6 +170,7 @@ public class UISInApp_Item : MonoBehaviour
         }
 
         bool complete = (Item.ProductType == ProductType.NonConsumable && Item.PurchaseCount > 0) || endTime > DateTime.Now || Item.AutoPurchased;
+        if (complete && currency != "$") currency = "done";
 
         if (endTime > DateTime.Now && endTime < DateTime.MaxValue)
         {

@@ -8,7 +8,7 @@ public class TAdvert : TaskItem
 
     public override bool GetReadyForInvoke()
     {
-        return GetIsReady();
+        return UnclaimedCount > 0 || GetIsReady();
     }
 	public override bool GetIsReady() {
         return Adverts.GetIsReady();

@@ -504,7 +504,7 @@ public class TowerDrag : MonoBehaviour
                 if (range < hitSlotRange * (pullToMergeSlots ? 3 : 1))
                 {
                     hitSlot = slot;
-                    hitSlotRange = range;
+                    hitSlotRange = sourceTower != null ? range / 3 : range;
                 }
             }
             Dragging.SetDestination(hitSlot);
