@@ -316,6 +316,8 @@ namespace UnityEngine
                     co.Step(Coroutine.Phase.Frame);
             }
 
+            // Objects destroyed in Update are gone before LateUpdate, as after Unity's delayed tasks.
+            ProcessDestroyQueue();
             CallEach(list, "LateUpdate");
             ProcessDestroyQueue();
 
