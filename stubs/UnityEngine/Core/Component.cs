@@ -1,6 +1,4 @@
 // Stand-in for Unity's Component and Behaviour (engine stand-in).
-using System;
-
 namespace UnityEngine
 {
     public class Component : Object
@@ -29,12 +27,6 @@ namespace UnityEngine
             }
         }
 
-        public string tag
-        {
-            get { return owner.tag; }
-            set { owner.tag = value; }
-        }
-
         public bool CompareTag(string value)
         {
             return owner.CompareTag(value);
@@ -43,11 +35,6 @@ namespace UnityEngine
         public T GetComponent<T>()
         {
             return owner.GetComponent<T>();
-        }
-
-        public Component GetComponent(Type type)
-        {
-            return owner.GetComponent(type);
         }
 
         public T[] GetComponents<T>()
@@ -83,11 +70,6 @@ namespace UnityEngine
         public void SendMessage(string methodName)
         {
             owner.SendMessage(methodName);
-        }
-
-        public void SendMessage(string methodName, object value)
-        {
-            owner.SendMessage(methodName, value);
         }
     }
 

@@ -37,12 +37,6 @@ namespace UnityEngine
             return found;
         }
 
-        internal static bool Has(MonoBehaviour target, string name)
-        {
-            var found = Find(target.GetType(), name);
-            return found[0] != null || found[1] != null;
-        }
-
         // Calls the named method; a coroutine method is started as a coroutine. Exceptions are logged, as Unity does.
         internal static bool Call(MonoBehaviour target, string name, object arg = null)
         {

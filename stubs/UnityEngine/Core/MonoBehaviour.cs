@@ -35,15 +35,6 @@ namespace UnityEngine
             }
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var co in coroutines.ToArray())
-            {
-                if (co.Root == routine)
-                    StopCoroutine(co);
-            }
-        }
-
         public void StopAllCoroutines()
         {
             foreach (var co in coroutines.ToArray())
@@ -53,26 +44,6 @@ namespace UnityEngine
         public void Invoke(string methodName, float time)
         {
             invokes.Add(new KeyValuePair<float, string>(Time.time + time, methodName));
-        }
-
-        public void CancelInvoke()
-        {
-            invokes.Clear();
-        }
-
-        public void CancelInvoke(string methodName)
-        {
-            invokes.RemoveAll(i => i.Value == methodName);
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return invokes.Exists(i => i.Value == methodName);
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
         }
     }
 }

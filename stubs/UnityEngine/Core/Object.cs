@@ -43,11 +43,6 @@ namespace UnityEngine
             return !(a == b);
         }
 
-        public static implicit operator bool(Object o)
-        {
-            return IsAlive(o);
-        }
-
         public override bool Equals(object other)
         {
             if (other == null)
@@ -65,16 +60,6 @@ namespace UnityEngine
             return name + " (" + GetType().FullName + ")";
         }
 
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return (T)Cloner.Clone(original, null, false);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return (T)Cloner.Clone(original, parent, false);
-        }
-
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
         {
             return (T)Cloner.Clone(original, parent, worldPositionStays);
@@ -90,12 +75,6 @@ namespace UnityEngine
         {
             if (IsAlive(obj))
                 Engine.After(t, () => Destroy(obj));
-        }
-
-        public static void DestroyImmediate(Object obj)
-        {
-            if (IsAlive(obj))
-                Engine.DestroyNow(obj);
         }
 
         public static T FindObjectOfType<T>() where T : Object

@@ -104,12 +104,6 @@ namespace UnityEngine
                 max = constant;
             }
 
-            public MinMaxCurve(float min, float max)
-            {
-                this.min = min;
-                this.max = max;
-            }
-
             public float constantMin
             {
                 get { return min; }

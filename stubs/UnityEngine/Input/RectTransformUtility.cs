@@ -42,14 +42,6 @@ namespace UnityEngine
             return true;
         }
 
-        internal static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
-        {
-            Vector2 local;
-            if (!ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out local))
-                return false;
-            return rect.rect.Contains(local);
-        }
-
         internal static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
         {
             if (cam == null)

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Matrix4x4 (engine stand-in): 4x4 float matrix, column-major storage, m[row, col] indexers, OpenGL clip conventions.
+// Stand-in for Unity's Matrix4x4 (engine stand-in): 4x4 float matrix, column-major storage, m[row, col] indexers.
 using System;
 using System.Globalization;
 
@@ -109,11 +109,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector4 GetColumn(int index)
-        {
-            return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
-        }
-
         public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)
         {
             Matrix4x4 r = new Matrix4x4();
@@ -126,17 +121,6 @@ namespace UnityEngine
                 }
             }
             return r;
-        }
-
-        // Full transform of a point, with the divide by w that a projection needs.
-        public Vector3 MultiplyPoint(Vector3 point)
-        {
-            float x = m00 * point.x + m01 * point.y + m02 * point.z + m03;
-            float y = m10 * point.x + m11 * point.y + m12 * point.z + m13;
-            float z = m20 * point.x + m21 * point.y + m22 * point.z + m23;
-            float w = m30 * point.x + m31 * point.y + m32 * point.z + m33;
-            w = 1f / w;
-            return new Vector3(x * w, y * w, z * w);
         }
 
         // Transform of a point by an affine matrix (bottom row ignored).
@@ -223,32 +207,6 @@ namespace UnityEngine
                 }
                 return r;
             }
-        }
-
-        // OpenGL-style projection of a camera space that looks down -Z; clip z runs from -1 (near) to 1 (far).
-        public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
-        {
-            float f = 1f / (float)Math.Tan(fov * Mathf.Deg2Rad * 0.5f);
-            Matrix4x4 m = new Matrix4x4();
-            m.m00 = f / aspect;
-            m.m11 = f;
-            m.m22 = (zFar + zNear) / (zNear - zFar);
-            m.m23 = 2f * zFar * zNear / (zNear - zFar);
-            m.m32 = -1f;
-            return m;
-        }
-
-        // OpenGL-style orthographic projection of a camera space that looks down -Z.
-        public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
-        {
-            Matrix4x4 m = identity;
-            m.m00 = 2f / (right - left);
-            m.m11 = 2f / (top - bottom);
-            m.m22 = -2f / (zFar - zNear);
-            m.m03 = -(right + left) / (right - left);
-            m.m13 = -(top + bottom) / (top - bottom);
-            m.m23 = -(zFar + zNear) / (zFar - zNear);
-            return m;
         }
 
         public override string ToString()

@@ -65,62 +65,6 @@ namespace UnityEngine
             return AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
         }
 
-        public static Quaternion Euler(Vector3 euler)
-        {
-            return Euler(euler.x, euler.y, euler.z);
-        }
-
-        // The Euler angles (each in [0, 360)) that Euler() turns back into this rotation.
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                Quaternion q = normalized;
-                double qx = q.x, qy = q.y, qz = q.z, qw = q.w;
-                // Elements of the rotation matrix R = Ry * Rx * Rz.
-                double r00 = 1 - 2 * (qy * qy + qz * qz);
-                double r01 = 2 * (qx * qy - qw * qz);
-                double r02 = 2 * (qx * qz + qw * qy);
-                double r10 = 2 * (qx * qy + qw * qz);
-                double r11 = 1 - 2 * (qx * qx + qz * qz);
-                double r12 = 2 * (qy * qz - qw * qx);
-                double r22 = 1 - 2 * (qx * qx + qy * qy);
-                double sx = -r12;
-                double ex, ey, ez;
-                if (sx >= 0.999999)
-                {
-                    // Looking straight down: only y - z is defined, so z is taken as 0.
-                    ex = Math.PI / 2;
-                    ey = Math.Atan2(r01, r00);
-                    ez = 0;
-                }
-                else if (sx <= -0.999999)
-                {
-                    ex = -Math.PI / 2;
-                    ey = Math.Atan2(-r01, r00);
-                    ez = 0;
-                }
-                else
-                {
-                    ex = Math.Asin(sx);
-                    ey = Math.Atan2(r02, r22);
-                    ez = Math.Atan2(r10, r11);
-                }
-                return new Vector3(WrapDegrees(ex), WrapDegrees(ey), WrapDegrees(ez));
-            }
-        }
-
-        static float WrapDegrees(double radians)
-        {
-            double d = radians * (180.0 / Math.PI);
-            d = d - Math.Floor(d / 360.0) * 360.0;
-            if (d >= 359.9999)
-            {
-                d = 0;
-            }
-            return (float)d;
-        }
-
         public static Quaternion LookRotation(Vector3 forward)
         {
             return LookRotation(forward, Vector3.up);
@@ -298,17 +242,6 @@ namespace UnityEngine
                 (1f - (yy + zz)) * point.x + (xy - wz) * point.y + (xz + wy) * point.z,
                 (xy + wz) * point.x + (1f - (xx + zz)) * point.y + (yz - wx) * point.z,
                 (xz - wy) * point.x + (yz + wx) * point.y + (1f - (xx + yy)) * point.z);
-        }
-
-        // Same rotation when the dot product is nearly 1, as Unity compares them (so q and -q count as different).
-        public static bool operator ==(Quaternion a, Quaternion b)
-        {
-            return Dot(Valid(a), Valid(b)) > 0.999999f;
-        }
-
-        public static bool operator !=(Quaternion a, Quaternion b)
-        {
-            return !(a == b);
         }
 
         public bool Equals(Quaternion other)

@@ -7,12 +7,6 @@ namespace UnityEngine
     {
         static System.Random s_Random = new System.Random();
 
-        // For the engine stand-in (tests): restart the stream from a seed so a run can be repeated.
-        internal static void Reseed(int seed)
-        {
-            s_Random = new System.Random(seed);
-        }
-
         // 0..1, both ends included.
         public static float value
         {

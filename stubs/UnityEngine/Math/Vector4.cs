@@ -1,4 +1,4 @@
-// Stand-in for Unity's Vector4 (engine stand-in): four floats (sprite UVs, matrix columns, homogeneous points).
+// Stand-in for Unity's Vector4 (engine stand-in): four floats (sprite UVs).
 using System;
 using System.Globalization;
 
@@ -21,26 +21,6 @@ namespace UnityEngine
         }
 
         public static Vector4 zero { get { return new Vector4(0f, 0f, 0f, 0f); } }
-
-        public static implicit operator Vector4(Vector3 v)
-        {
-            return new Vector4(v.x, v.y, v.z, 0f);
-        }
-
-        public static implicit operator Vector3(Vector4 v)
-        {
-            return new Vector3(v.x, v.y, v.z);
-        }
-
-        public static implicit operator Vector4(Vector2 v)
-        {
-            return new Vector4(v.x, v.y, 0f, 0f);
-        }
-
-        public static implicit operator Vector2(Vector4 v)
-        {
-            return new Vector2(v.x, v.y);
-        }
 
         public override string ToString()
         {

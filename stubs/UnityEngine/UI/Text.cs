@@ -69,20 +69,6 @@ namespace UnityEngine.UI
             return RichTextTag.Replace(m_Text, "").Replace("\r", "").Split('\n');
         }
 
-        // The width of the text on one line per paragraph.
-        public float preferredWidth
-        {
-            get
-            {
-                if (m_Text.Length == 0)
-                    return 0;
-                int longest = 0;
-                foreach (var p in Paragraphs())
-                    longest = Math.Max(longest, p.Length);
-                return longest * CharWidth * m_FontSize;
-            }
-        }
-
         // The height of the text wrapped at the width of the rect.
         public float preferredHeight
         {
