@@ -170,26 +170,18 @@ public static partial class SceneBuilder
     // active, and destroys itself after five seconds.
     static Reveal_TowerUnlocked BuildRevealTower()
     {
-        var root = Node("Reveal_TowerUnlocked", overlayCamera.transform);
-        int layer = overlayCamera.gameObject.layer;
-        root.layer = layer;
+        Transform centre, details;
+        MeshRenderer[] quads;
+        TextMesh nameText;
+        var root = RevealRoot("Reveal_TowerUnlocked", "Target", out centre, out quads, out details, out nameText);
         var reveal = root.AddComponent<Reveal_TowerUnlocked>();
-
-        var target = Node("Target", root.transform);
-        target.layer = layer;
-        target.transform.localPosition = new Vector3(0f, 0f, 10f);
-        reveal.TargetTransform = target.transform;
-
-        reveal.BackgroundQuad = Quad("BackgroundQuad", root.transform, new Vector3(0f, 0f, 30f), 40f, layer);
-        reveal.ForegroundQuad = Quad("ForegroundQuad", root.transform, new Vector3(0f, 0f, 9f), 12f, layer);
-        reveal.GlowQuad = Quad("GlowQuad", root.transform, new Vector3(0f, 0f, 9.5f), 8f, layer);
-
-        var details = Node("DetailsPanel", root.transform);
-        details.layer = layer;
-        details.transform.localPosition = new Vector3(0f, -3f, 10f);
-        reveal.DetailsPanel = details.transform;
-        reveal.NameText = Text3D("TXT_Name", details.transform, new Vector3(0f, 0.6f, 0f), "", layer);
-        reveal.StatsText = Text3D("TXT_Stats", details.transform, new Vector3(0f, -0.6f, 0f), "", layer);
+        reveal.TargetTransform = centre;
+        reveal.BackgroundQuad = quads[0];
+        reveal.ForegroundQuad = quads[1];
+        reveal.GlowQuad = quads[2];
+        reveal.DetailsPanel = details;
+        reveal.NameText = nameText;
+        reveal.StatsText = Text3D("TXT_Stats", details, new Vector3(0f, -0.6f, 0f), "", root.layer);
 
         // The shown tower keeps its on-screen size, then grows a little when it flashes.
         reveal.ScaleCurve = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1.83f, 1.25f), new Keyframe(5f, 1.25f));
@@ -203,31 +195,23 @@ public static partial class SceneBuilder
 
     static Reveal_GiftUnlocked BuildRevealGift()
     {
-        var root = Node("Reveal_GiftUnlocked", overlayCamera.transform);
-        int layer = overlayCamera.gameObject.layer;
-        root.layer = layer;
+        Transform centre, details;
+        MeshRenderer[] quads;
+        TextMesh nameText;
+        var root = RevealRoot("Reveal_GiftUnlocked", "Pivot", out centre, out quads, out details, out nameText);
         var reveal = root.AddComponent<Reveal_GiftUnlocked>();
-
-        var pivot = Node("Pivot", root.transform);
-        pivot.layer = layer;
-        pivot.transform.localPosition = new Vector3(0f, 0f, 10f);
-        reveal.Pivot = pivot.transform;
-
-        reveal.BackgroundQuad = Quad("BackgroundQuad", root.transform, new Vector3(0f, 0f, 30f), 40f, layer);
-        reveal.ForegroundQuad = Quad("ForegroundQuad", root.transform, new Vector3(0f, 0f, 9f), 12f, layer);
-        reveal.GlowQuad = Quad("GlowQuad", root.transform, new Vector3(0f, 0f, 9.5f), 8f, layer);
-
-        var details = Node("DetailsPanel", root.transform);
-        details.layer = layer;
-        details.transform.localPosition = new Vector3(0f, -3f, 10f);
-        reveal.DetailsPanel = details.transform;
-        reveal.NameText = Text3D("TXT_Name", details.transform, new Vector3(0f, 0.6f, 0f), "", layer);
+        reveal.Pivot = centre;
+        reveal.BackgroundQuad = quads[0];
+        reveal.ForegroundQuad = quads[1];
+        reveal.GlowQuad = quads[2];
+        reveal.DetailsPanel = details;
+        reveal.NameText = nameText;
 
         // DuplicateText's parent is scaled in as the duplicate notice pops up.
         var duplicate = Node("DuplicatePanel", root.transform);
-        duplicate.layer = layer;
+        duplicate.layer = root.layer;
         duplicate.transform.localPosition = new Vector3(0f, -4.5f, 10f);
-        reveal.DuplicateText = Text3D("TXT_Duplicate", duplicate.transform, Vector3.zero, "Already owned: +5 coins", layer);
+        reveal.DuplicateText = Text3D("TXT_Duplicate", duplicate.transform, Vector3.zero, "Already owned: +5 coins", root.layer);
 
         reveal.BGColor1 = TwoColours(new Color(0.3f, 0.2f, 0.05f, 1f), new Color(0.4f, 0.3f, 0.1f, 1f));
         reveal.BGColor2 = TwoColours(new Color(0.7f, 0.5f, 0.1f, 1f), new Color(0.8f, 0.6f, 0.2f, 1f));
@@ -235,6 +219,34 @@ public static partial class SceneBuilder
 
         root.SetActive(false);
         return reveal;
+    }
+
+    // What both reveals hold: a root on the overlay camera's layer, the centre where the shown object stands, the
+    // background, foreground and glow quads, and the details panel with the name.
+    static GameObject RevealRoot(string name, string centreName, out Transform centre, out MeshRenderer[] quads, out Transform details, out TextMesh nameText)
+    {
+        var root = Node(name, overlayCamera.transform);
+        int layer = overlayCamera.gameObject.layer;
+        root.layer = layer;
+
+        var centreNode = Node(centreName, root.transform);
+        centreNode.layer = layer;
+        centreNode.transform.localPosition = new Vector3(0f, 0f, 10f);
+        centre = centreNode.transform;
+
+        quads = new[]
+        {
+            Quad("BackgroundQuad", root.transform, new Vector3(0f, 0f, 30f), 40f, layer),
+            Quad("ForegroundQuad", root.transform, new Vector3(0f, 0f, 9f), 12f, layer),
+            Quad("GlowQuad", root.transform, new Vector3(0f, 0f, 9.5f), 8f, layer)
+        };
+
+        var detailsNode = Node("DetailsPanel", root.transform);
+        detailsNode.layer = layer;
+        detailsNode.transform.localPosition = new Vector3(0f, -3f, 10f);
+        details = detailsNode.transform;
+        nameText = Text3D("TXT_Name", details, new Vector3(0f, 0.6f, 0f), "", layer);
+        return root;
     }
 
     // A plain quad renderer with its own material (the reveal sets the background's colours on its shared material).
