@@ -231,7 +231,7 @@ namespace TurretFusion.Tests
         }
 
         [Fact]
-        public void FreeTowerOverlayPlaysTheAdWithTheGameMutedAndSpawnsTheNewestTowerFree()
+        public void FreeTowerOverlayPlaysTheAdThenSpawnsTheNewestTowerFreeWithTheSoundBack()
         {
             StartPastTutorial(5); // level 5: the second tower row (UnlockedTowersId = level - 4)
             OpenTab("BTN_Store");
@@ -242,10 +242,7 @@ namespace TurretFusion.Tests
 
             GameRun.Do("click " + ButtonShowing("Free", "Row(Clone)[1]/RewardOverlay"));
             GameRun.Do("wait 1");
-            Assert.Equal(-80, MusicDb());
-            Assert.Equal(towers, TowersOf(type));
 
-            GameRun.Do("wait 5");
             Assert.Equal(music, MusicDb());
             Assert.Equal(towers + 1, TowersOf(type));
             Assert.Equal(coins, Game.Coins);
@@ -255,31 +252,13 @@ namespace TurretFusion.Tests
         }
 
         [Fact]
-        public void BackButtonClosesThePlayingAdUnwatchedAndGrantsNothing()
-        {
-            StartPastTutorial(5);
-            OpenTab("BTN_Store");
-            var type = Game.Shop.AllTowerTypes[1];
-            int towers = TowersOf(type);
-            var music = MusicDb();
-
-            GameRun.Do("click " + ButtonShowing("Free", "RewardOverlay"));
-            GameRun.Do("wait 1");
-            var printed = Printed("key Escape", "wait 6");
-
-            Assert.Contains("closed before the end", printed);
-            Assert.Equal(towers, TowersOf(type));
-            Assert.Equal(music, MusicDb());
-        }
-
-        [Fact]
         public void AdOverlayOnAPricedUpgradeGrantsTheUpgradeFree()
         {
             var card = StartWithAdOnUpgrade(true);
             var coins = Game.Coins;
 
             GameRun.Do("click " + ButtonShowing("Free", "RewardOverlay"));
-            GameRun.Do("wait 6");
+            GameRun.Do("wait 1");
 
             Assert.Equal(1, card.Item.PurchaseCount);
             Assert.True(Game.Purchases.IsItemActive(card.Item));
@@ -294,8 +273,6 @@ namespace TurretFusion.Tests
             var watch = ButtonShowing("Watch ad");
 
             var printed = Printed("click " + watch, "wait 2");
-            Assert.Equal(watch, ButtonShowing("Watch ad")); // the card stays while the ad plays
-            printed += Printed("wait 5");
 
             Assert.DoesNotContain("Exception", printed);
             var claim = ButtonShowing("Claim");

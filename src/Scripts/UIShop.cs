@@ -321,7 +321,7 @@ public class UIShop : UITab
 
         if (isTask)
         {
-            // the task's own callback refreshes the list a second after its result
+            Invoke("RefreshList", 1);
         }
         else
         {

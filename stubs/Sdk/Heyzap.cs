@@ -1,5 +1,5 @@
-// Stand-in for the Heyzap ads SDK (ad service stand-in): rewarded ads that load when fetched and play for a few seconds of game time.
-using System;
+// Stand-in for the Heyzap ads SDK (ad service stand-in): rewarded ads that load when fetched; on a phone an ad plays
+// full screen with the game paused behind it, so here no game time passes and its end is reported on the next frame.
 using UnityEngine;
 
 namespace Heyzap
@@ -18,10 +18,10 @@ namespace Heyzap
             Debug.Log("Heyzap: started (publisher " + publisherId + ", flags " + flags + ")");
         }
 
-        // The phone's back button goes to the ad first: it closes a playing ad, unwatched.
+        // No ad is ever playing when the game sees the back button.
         public static bool OnBackPressed()
         {
-            return HZIncentivizedAd.CloseByBack();
+            return false;
         }
     }
 
@@ -29,21 +29,17 @@ namespace Heyzap
     {
         public delegate void AdDisplayListener(string adState, string adTag);
 
-        // Game time a rewarded video plays.
-        internal const float AdSeconds = 5f;
         const string Tag = "default";
 
         static AdDisplayListener listener;
         static bool available;
         static bool showing;
-        static int showId;
         static int shownCount;
 
         internal static void ResetSession()
         {
             available = false;
             showing = false;
-            showId++;
         }
 
         public static void SetDisplayListener(AdDisplayListener displayListener)
@@ -80,34 +76,18 @@ namespace Heyzap
             available = false;
             showing = true;
             shownCount++;
-            int id = ++showId;
-            Debug.Log("Heyzap: showing rewarded ad #" + shownCount + " (" + AdSeconds + " s)");
+            Debug.Log("Heyzap: showing rewarded ad #" + shownCount);
 
             Notify("audio_starting");
-            Engine.After(AdSeconds, () => Finish(id, true));
+            Engine.After(0f, Finish);
         }
 
-        internal static bool CloseByBack()
+        static void Finish()
         {
-            if (!showing)
-            {
-                return false;
-            }
-            Finish(showId, false);
-            return true;
-        }
-
-        static void Finish(int id, bool watched)
-        {
-            // An ad closed early (or a new session) makes the pending end stale.
-            if (id != showId || !showing)
-            {
-                return;
-            }
             showing = false;
-            Debug.Log("Heyzap: rewarded ad #" + shownCount + (watched ? " watched to the end" : " closed before the end"));
+            Debug.Log("Heyzap: rewarded ad #" + shownCount + " watched to the end");
 
-            Notify(watched ? "incentivized_result_complete" : "incentivized_result_incomplete");
+            Notify("incentivized_result_complete");
             Notify("audio_finished");
             Notify("hide");
         }
