@@ -172,6 +172,21 @@ namespace TurretFusion.Tests
             Assert.Equal(30, Step());
         }
 
+        // A factory reset once the shop has closed at step 50 turns the buttons back on: steps 10 to 90 play again.
+        [Fact]
+        public void FactoryResetAfterTheShopStepPlaysStepsTenToNinetyAgain()
+        {
+            GameRun.StartNew();
+            Do("wait 2", TapSpeech, "wait 3", "click " + Earth + "Slot4", "wait 5", TapSpeech, "wait 1",
+                "click Canvas/UIGame/BTN_Store", "wait 1", "click Canvas/TowerShop/List/Row(Clone)/BTN_BuyBio", "wait 1",
+                "click Canvas/UIGame/BTN_TabClose", "wait 1", TapSpeech, "wait 1");
+            Assert.Equal(60, Step());
+
+            Do("click Canvas/UIGame/BTN_Menu", "wait 1", "click Canvas/UIMenu/Panel/BTN_FactoryReset",
+                "click Canvas/UIMenu/Panel/BTN_Resume");
+            PlayStepsTenToNinety();
+        }
+
         // Steps 10 to 90 as the player plays them, each speech checked in what `screen` prints.
         static void PlayStepsTenToNinety()
         {

@@ -194,7 +194,7 @@ public class Tutorial : MonoBehaviour
         DCharacter liuSimmons = Dialog.GetCharacter("Lieutenant");
         DCharacter cptONiel = Dialog.GetCharacter("Captain");
 
-        UIGame gameUI = FindObjectOfType<UIGame>();
+        UIGame gameUI = MenuUI.GameUI;
 
         // Disable tutorial only button while its disabled
         if (StoreButton != null)
@@ -1208,6 +1208,10 @@ public class Tutorial : MonoBehaviour
             Destroy(hand.Hand.gameObject);
             hand = null;
         }
+        StoreButton.interactable = true;
+        StoreCloseButton.interactable = true;
+        UpgradesButton.interactable = true;
+        UpgradesCloseButton.interactable = true;
         Start();
     }
 
