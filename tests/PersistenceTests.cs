@@ -394,6 +394,29 @@ namespace TurretFusion.Tests
             Assert.True(Game.PlayTime > TimeSpan.FromHours(1));
         }
 
+        // Local in the conflict that sign-in opens puts the game in play in the cloud, so the next start keeps it.
+        [Fact]
+        public void LocalInTheConflictAtSignInKeepsTheGameInPlayAfterARestart()
+        {
+            var other = OtherDevicesSaves()[1];
+            PlayNewGame(1);
+            WriteCloudSave(other);
+            Game.Persistence.LastSaveTime -= TimeSpan.FromMinutes(1); // the player has played on since the last save
+            Do("click Canvas/UIGame/BTN_Menu");
+            Do("wait 1");
+            Do("click Canvas/UIMenu/Panel/GP_Panel/GP_Login");
+            Do("wait 1");
+            Do("click Canvas/DLG_CloudConflict/Box/BTN_Local");
+            Do("wait 1");
+            Do("click Canvas/UIMenu/Panel/BTN_Resume");
+            Do("wait 30");
+
+            GameRun.Restart();
+            Do("wait 1");
+            Assert.True(Game.PlayTime < TimeSpan.FromHours(1));
+            Assert.True(Game.Persistence.EnableCloudSave);
+        }
+
         [Fact]
         public void WithNoCloudSaveTheButtonSavesThereAndASignedInStartLoadsALongerGameFromIt()
         {

@@ -306,6 +306,7 @@ public class Persistence : MonoBehaviour
                     else if (result == DLG_CloudConflict.Results.Local)
                     {
                         this.EnableCloudSave = true;
+                        this.SaveGame(game);
                     }
                     else
                     {
