@@ -317,7 +317,18 @@ namespace TurretFusion.Tests
             Do("click Canvas/DLG_ConfirmRecreate/Box/BTN_OK");
             Do("wait 1");
             Assert.Equal(100, game.GameStats.RestartCount);
-            Assert.Equal("100 restarts!", Shown("Canvas/DLG_100Reward/Box/TXT_Title"));
+            Assert.Equal("Milestone", Shown("Canvas/DLG_100Reward/Box/TXT_Title"));
+            Assert.Equal("You have reached 100. Well done, Captain!", Shown("Canvas/DLG_100Reward/Box/TXT_Text"));
+        }
+
+        // The same dialog shows when the black hole reaches level 100: its text holds for both and promises nothing.
+        [Fact]
+        public void BlackHoleReachingLevelHundredShowsTheMilestone()
+        {
+            var game = StartFarOn(g => { Spawn(g, 2, 5, 2); Spawn(g, 3, 0, 99); });
+            FuseTwoShips();
+            Assert.Equal(100, ((StageBlackHole)game.Stages[3]).Level);
+            Assert.Equal("You have reached 100. Well done, Captain!", Shown("Canvas/DLG_100Reward/Box/TXT_Text"));
         }
 
         [Fact]

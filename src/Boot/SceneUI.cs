@@ -649,8 +649,8 @@ public static partial class SceneBuilder
         dlgNoCollection = Dialog<DialogBox>("DLG_NoCollection", "Welcome back",
             "Your turrets could not collect anything while you were away. Upgrade the collection time.");
         OkButton(dlgNoCollection, dlgNoCollection.Hide);
-        dlg100Reward = Dialog<DialogBox>("DLG_100Reward", "100 restarts!",
-            "You have recreated the universe 100 times. Enjoy your reward!");
+        dlg100Reward = Dialog<DialogBox>("DLG_100Reward", "Milestone",
+            "You have reached 100. Well done, Captain!");
         OkButton(dlg100Reward, dlg100Reward.Hide);
 
         dlgCoinPurchase = ConfirmDialog<DLG_Confirm>("DLG_CoinPurchase", "Spend coins?", "Buy this turret with coins?");
