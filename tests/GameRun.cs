@@ -8,11 +8,6 @@ namespace TurretFusion.Tests
     // Starts the game as the program does (the scene code, then the typed input) in a data folder of its own.
     public static class GameRun
     {
-        public static string DataFolder
-        {
-            get { return Environment.GetEnvironmentVariable("TURRETFUSION_DATA"); }
-        }
-
         public static Game Game
         {
             get { return Scene.Instance.Game; }

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace TurretFusion.Tests
 {
-    // Issue 9: the back key, the main menu, its settings, Google Play sign-in and the phone's notifications.
+    // The back key, the main menu, its settings, Google Play sign-in and the phone's notifications.
     public class MenuTests
     {
         const string Menu = "Canvas/UIMenu/Panel/";

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace TurretFusion.Tests
 {
-    // Issue 8: save, load, offline income, bad saves, cloud save. The game's clocks are wall-clock (DateTime.Now):
+    // Save, load, offline income, bad saves, cloud save. The game's clocks are wall-clock (DateTime.Now):
     // an absence is shown by the game's own Persistence rewriting its save as if written that long ago.
     public class PersistenceTests
     {
@@ -15,7 +15,7 @@ namespace TurretFusion.Tests
             get { return GameRun.Game; }
         }
 
-        // (a restart's Engine.Reset puts GameRun.DataFolder back to an earlier test's folder)
+        // (a restart's Engine.Reset puts the data folder back to an earlier test's folder)
         static string SavePath
         {
             get { return Path.Combine(Application.persistentDataPath, "save.sav"); }

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace TurretFusion.Tests
 {
-    // Issue 10: missions, stats, artillery, gifts, the black hole, recreating the universe, the rank.
+    // Missions, stats, artillery, gifts, the black hole, recreating the universe, the rank.
     public class ProgressionTests
     {
         const string Hub = "Canvas/CommandHub/";

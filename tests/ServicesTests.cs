@@ -7,7 +7,7 @@ using Xunit;
 
 namespace TurretFusion.Tests
 {
-    // Issue 7: the in-app shop, promo codes, restore, rewarded ads, tasks and the secret codes.
+    // The in-app shop, promo codes, restore, rewarded ads, tasks and the secret codes.
     public class ServicesTests
     {
         const string InApp = "Canvas/InAppShop/";

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace TurretFusion.Tests
 {
-    // Issue 6: the bottom tabs, the tower shop and the upgrades tab, played through the typed input.
+    // The bottom tabs, the tower shop and the upgrades tab, played through the typed input.
     public class ShopTests
     {
         const string Row = "Canvas/TowerShop/List/Row(Clone)";

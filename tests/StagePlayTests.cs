@@ -2,13 +2,12 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
 namespace TurretFusion.Tests
 {
-    // Issue 5: play on a stage (pods, towers, grunts, fusing, moving, stages) through the typed input.
+    // Play on a stage (pods, towers, grunts, fusing, moving, stages) through the typed input.
     public class StagePlayTests
     {
         // A new game of a player who has finished the tutorial. Unless pods is true, the pods are off and Earth is
@@ -240,10 +239,10 @@ namespace TurretFusion.Tests
             Assert.Empty(earth.Towers);
 
             // Earth, shown, has nothing that earns; the Moon's cannon shoots every 5 s of real time while it is not
-            // shown. Six seconds pass on the clock (as for a player looking at Earth, not an absence: that is over 10 s).
+            // shown. The game's clock is moved six seconds back (as for a player looking at Earth, not an absence: that is over 10 s).
             var kill = game.Stages[1].TowerTypes[0].GruntTypes[0].Grunt.Income * game.ProductionFactor;
             var before = game.BioMass;
-            Thread.Sleep(6000);
+            game.LastUpdateTime = game.LastUpdateTime.AddSeconds(-6);
             GameRun.Do("wait 0.02");
             var earned = game.BioMass - before;
             Assert.True(earned >= kill);

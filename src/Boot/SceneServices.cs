@@ -59,12 +59,6 @@ public static partial class SceneBuilder
         purchases.TowerShop = towerShop;
         purchases.UpgradesUI = upgrades;
 
-        // Never read by the code, but the scene set them.
-        adverts.TowersUI = towerShop;
-        adverts.UpgradesUI = upgrades;
-        adverts.IAPShopUI = inAppShop;
-        adverts.AdTask = adTask;
-
         for (int i = 0; i < missionManager.Items.Length; i++)
         {
             missionManager.Items[i].Game = game;

@@ -173,7 +173,7 @@ public static partial class SceneBuilder
         gameUI.BTN_StagePrev = MakeButton("BTN_StagePrev", bar, "<", -440, 45, 160, 90, () => gameUI.DeltaStage(-1));
         gameUI.BTN_StageNext = MakeButton("BTN_StageNext", bar, ">", 440, 45, 160, 90, () => gameUI.DeltaStage(1));
 
-        // Stage 1..4; each press is also a digit of the secret codes (issue 7, item 6).
+        // Stage 1..4; each press is also a digit of the secret codes.
         gameUI.BTN_StageButtons = new Button[4];
         for (int i = 0; i < 4; i++)
         {

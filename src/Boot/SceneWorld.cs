@@ -27,7 +27,6 @@ public static partial class SceneBuilder
     // The effect prefabs every stage shares.
     static TowerMerge mergePrefab;
     static IncomeDisplay incomePrefab;
-    static BuffEntity buffPrefab;
     static Material beamMaterial;
 
     static partial void BuildWorld()
@@ -37,7 +36,6 @@ public static partial class SceneBuilder
 
         mergePrefab = MakeMergePrefab();
         incomePrefab = MakeIncomePrefab();
-        buffPrefab = MakeBuffPrefab();
         beamMaterial = Paint("Beam", new Color(1f, 0.3f, 0.2f));
 
         var earth = BuildEarth();
@@ -362,7 +360,6 @@ public static partial class SceneBuilder
         cameraGame.Camera = camera;
         stage.Camera = cameraGame;
 
-        stage.BuffEntityPrefab = buffPrefab;
         stage.MergePrefab = mergePrefab;
         stage.IncomePrefab = incomePrefab;
         return stage;
@@ -540,20 +537,6 @@ public static partial class SceneBuilder
         income.TextMesh = text;
         income.TextRenderer = text.GetComponent<MeshRenderer>();
         return income;
-    }
-
-    static BuffEntity MakeBuffPrefab()
-    {
-        var buff = Node<BuffEntity>("Buff", prefabs);
-        buff.Duration = 5;
-        buff.Rings = new CircleRenderer[3];
-        for (var i = 0; i < buff.Rings.Length; i++)
-        {
-            var ring = Visual("Ring" + (i + 1), buff.transform, Vector3.zero, 1, Paint("BuffRing", Color.white));
-            ring.transform.localRotation = Quaternion.Euler(90, 0, 0);
-            buff.Rings[i] = ring.gameObject.AddComponent<CircleRenderer>();
-        }
-        return buff;
     }
 
     static TowerReveal MakeTowerRevealPrefab()

@@ -1,4 +1,3 @@
-// Ext (the game's own helpers): a colour with another alpha.
 using UnityEngine;
 
 namespace Ext

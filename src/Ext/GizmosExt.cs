@@ -1,4 +1,3 @@
-// Ext (the game's own helpers): a scope that draws gizmos in another space.
 using System;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-// Ext (the game's own helpers): type queries over a list, as in stage.Towers.Any<TowerLaser>().
 using System.Collections;
 
 namespace Ext

@@ -1,4 +1,3 @@
-// Ext (the game's own helpers): where a ray meets a plane, and how far a point lies from it.
 using UnityEngine;
 
 namespace Ext

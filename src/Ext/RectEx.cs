@@ -1,4 +1,3 @@
-// Ext (the game's own helpers): clamping to, growing, interpolating and adding rects.
 using UnityEngine;
 
 namespace Ext

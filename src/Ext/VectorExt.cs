@@ -1,4 +1,3 @@
-// Ext (the game's own helpers): swizzles between Vector2 and Vector3.
 using UnityEngine;
 
 namespace Ext

@@ -1,4 +1,3 @@
-// PowerTools (the game's own helpers): random picks and look-ups on arrays and lists.
 using System.Collections.Generic;
 
 namespace PowerTools

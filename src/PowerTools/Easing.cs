@@ -1,4 +1,3 @@
-// PowerTools (the game's own helpers): easing curves, their per-frame (stateful) forms and power easing.
 using UnityEngine;
 
 namespace PowerTools

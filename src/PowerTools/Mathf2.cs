@@ -1,4 +1,3 @@
-// PowerTools (the game's own helpers): inverse lerps, phases, rubber-band clamps and ray projection.
 using UnityEngine;
 
 namespace PowerTools

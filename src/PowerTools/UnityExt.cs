@@ -1,4 +1,3 @@
-// PowerTools (the game's own helpers): instantiating components inactive or active, and setting layers.
 using UnityEngine;
 
 namespace PowerTools

@@ -1,4 +1,3 @@
-// The player's lifetime statistics and the settings bought with upgrades (the game's own code).
 using System;
 using UnityEngine;
 

@@ -73,16 +73,6 @@ namespace GoogleMobileAds.Api
                 Debug.Log("GoogleMobileAds: LoadAd on a destroyed banner ignored");
                 return;
             }
-            if (request == null)
-            {
-                Debug.Log("GoogleMobileAds: banner " + adUnitId + " failed to load: no request");
-                if (OnAdFailedToLoad != null)
-                {
-                    OnAdFailedToLoad(this, new AdFailedToLoadEventArgs());
-                }
-                return;
-            }
-
             loaded = true;
             visible = true;
             Debug.Log("GoogleMobileAds: banner " + adUnitId + " loaded (height " + size.Height + ", " + position + ")");

@@ -243,7 +243,6 @@ namespace UnityEngine.Purchasing.Extension
 
         readonly IStoreListener listener;
         readonly ProductCollection collection;
-        readonly List<string> owned = new List<string>();
         Product pending;
         int pendingId;
         float pendingSince;
@@ -376,11 +375,7 @@ namespace UnityEngine.Purchasing.Extension
                 pending = null;
                 if (paid)
                 {
-                    if (listener.ProcessPurchase(new PurchaseEventArgs(product)) == PurchaseProcessingResult.Complete
-                        && product.definition.type != ProductType.Consumable && !owned.Contains(product.definition.id))
-                    {
-                        owned.Add(product.definition.id);
-                    }
+                    listener.ProcessPurchase(new PurchaseEventArgs(product));
                 }
                 else
                 {
@@ -400,26 +395,10 @@ namespace UnityEngine.Purchasing.Extension
             return this is T ? (T)(object)this : default(T);
         }
 
-        // Re-delivers the paid products the player owns for good, then reports success.
+        // The game restores only on Apple platforms, which this store never runs on: there is nothing to re-deliver.
         public void RestoreTransactions(Action<bool> callback)
         {
-            Debug.Log("UnityPurchasing: restoring " + owned.Count + " owned products");
-            var restore = owned.ToArray();
-            Engine.After(AnswerSeconds, () =>
-            {
-                for (int i = 0; i < restore.Length; i++)
-                {
-                    var product = collection.WithID(restore[i]);
-                    if (product != null)
-                    {
-                        listener.ProcessPurchase(new PurchaseEventArgs(product));
-                    }
-                }
-                if (callback != null)
-                {
-                    callback(true);
-                }
-            });
+            callback(true);
         }
     }
 }

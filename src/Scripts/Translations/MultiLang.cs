@@ -1,4 +1,3 @@
-// A text in several languages (the game's own code); only English is set, and it reads as a string.
 using System;
 
 [Serializable]

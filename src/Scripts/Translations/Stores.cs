@@ -1,4 +1,3 @@
-// namespace Stores: Translation.cs imports it and uses nothing from it.
 namespace Stores
 {
     // C# only knows a namespace that holds a type, so `using Stores;` needs this placeholder.

@@ -1,4 +1,3 @@
-// The game's logging wrapper: it writes through UnityEngine.Debug.
 public static class Debug2
 {
     public static void Log(string message)

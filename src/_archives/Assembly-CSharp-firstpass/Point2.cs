@@ -1,4 +1,3 @@
-// A pair of ints (the game's own code), such as a grid's column and row counts.
 using System;
 
 [Serializable]

@@ -8,7 +8,6 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool activeSelfValue = true;
-        static int nextCreationOrder;
 
         public int layer;
         public string tag = "Untagged";

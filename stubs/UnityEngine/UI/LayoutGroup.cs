@@ -1,6 +1,5 @@
 // Stand-in for Unity's LayoutGroup and VerticalLayoutGroup (engine stand-in): when the canvas updates, a vertical group
-// stacks its active children from its top down by their heights, with spacing between them; their horizontal
-// placement is left as it is.
+// stacks its active children from its top down by their heights; their horizontal placement is left as it is.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -32,8 +31,6 @@ namespace UnityEngine.UI
 
     public class VerticalLayoutGroup : LayoutGroup
     {
-        public float spacing;
-
         public override void CalculateLayoutInputVertical()
         {
         }
@@ -45,16 +42,11 @@ namespace UnityEngine.UI
         public override void SetLayoutVertical()
         {
             float top = 0;
-            bool first = true;
             for (int i = 0; i < transform.childCount; i++)
             {
                 var child = transform.GetChild(i) as RectTransform;
                 if (child == null || !child.gameObject.activeSelf)
                     continue;
-                if (!first)
-                    top += spacing;
-                first = false;
-
                 float height = child.rect.height;
                 child.anchorMin = new Vector2(child.anchorMin.x, 1);
                 child.anchorMax = new Vector2(child.anchorMax.x, 1);

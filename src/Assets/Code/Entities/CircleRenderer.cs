@@ -1,5 +1,3 @@
-// A flat ring in the XY plane (the game's own code): the mesh on this object's MeshFilter is rebuilt
-// whenever OuterRadius or InnerRadius changes.
 using UnityEngine;
 
 public class CircleRenderer : MonoBehaviour

@@ -1,4 +1,3 @@
-// What a save holds about a game besides its tabs (the game's own code): currencies, stages, stats and times.
 using System;
 
 public struct GameMeta

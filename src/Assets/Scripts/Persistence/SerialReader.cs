@@ -1,4 +1,3 @@
-// Reads a save written by SerialWriter (the game's own code), in the same binary layout.
 using System.IO;
 using System.Text;
 

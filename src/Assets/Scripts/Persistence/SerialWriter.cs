@@ -1,4 +1,3 @@
-// Writes a save (the game's own code): binary, straight through to the stream with nothing held back.
 using System.IO;
 using System.Text;
 

@@ -1,4 +1,3 @@
-// The save format's serializer (the game's own code): one code path both writes and reads a save.
 using System;
 
 public abstract class Serializer

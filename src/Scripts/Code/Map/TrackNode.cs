@@ -1,4 +1,3 @@
-// The other half of Track.Node (the game's own code): position and direction together.
 using UnityEngine;
 
 public partial class Track

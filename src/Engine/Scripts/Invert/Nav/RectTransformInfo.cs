@@ -1,5 +1,3 @@
-// A RectTransform with its rest layout (the game's own code): offset, depth and alpha are applied
-// relative to the layout it had when this was made.
 using UnityEngine;
 
 public class RectTransformInfo

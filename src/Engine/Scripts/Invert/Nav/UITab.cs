@@ -1,5 +1,3 @@
-// A page of the bottom tab bar (the game's own code): UIGame slides it through RTInfo; its tab-bar
-// button carries a notification dot.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -27,13 +25,7 @@ public class UITab : UIPage
     {
     }
 
-    // An open tab shows no dot (each tab's UpdateNotificationIcon counts nothing while it is active):
-    // hide it at once rather than at the next periodic refresh.
-    public virtual void Update()
+    public void Update()
     {
-        if (IsActive && ICO_Notification != null && ICO_Notification.gameObject.activeSelf)
-        {
-            ICO_Notification.gameObject.SetActive(false);
-        }
     }
 }
