@@ -105,7 +105,7 @@ public class AdvertManager : MonoBehaviour
 
     public void SetBannerEnabled(bool enable)
     {
-        string id = AndroidBannerId;
+        string id = Application.platform == RuntimePlatform.IPhonePlayer ? iOSBannerId : AndroidBannerId;
 
         if(SetBannerVisibility != null)
             SetBannerVisibility(enable);

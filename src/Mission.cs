@@ -74,7 +74,7 @@ public class Mission : MonoBehaviour
         {
             Mission.Parameter parameter = this.Parameters[i];
             float value = this.GetValue(parameter.Variable);
-            num += value;
+            num += Mathf.Min(value, parameter.Count);
             num2 += parameter.Count;
         }
         return num / num2;

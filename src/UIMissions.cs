@@ -79,6 +79,7 @@ public class UIMissions : MonoBehaviour
                     {
                         if (toRemove[j].Mission == mission.Prerequisite)
                         {
+                            Destroy(toRemove[j].gameObject);
                             toRemove.RemoveAt(j);
                             break;
                         }

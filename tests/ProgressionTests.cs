@@ -27,14 +27,11 @@ namespace TurretFusion.Tests
             Do("click " + Missions + "[0]/BTN_Buy");
             Do("wait 0.5");
             Assert.Equal(coins + 1, game.Coins);
-            Assert.Equal("Claimed", Shown(Missions + "[0]/BTN_Buy/Text"));
-            Assert.Equal("Fusion expert", Shown(Missions + "[2]/TXT_Title"));
-            Assert.Equal("5 / 25", Shown(Missions + "[2]/TXT_Progress"));
+            // its row goes, and the next mission of its line shows
+            Assert.Equal("Fusion expert", Shown(Missions + "[1]/TXT_Title"));
+            Assert.Equal("5 / 25", Shown(Missions + "[1]/TXT_Progress"));
             Assert.Equal(3, OpenMissionRows());
-
-            // it pays once
-            Do("click " + Missions + "[0]/BTN_Buy");
-            Assert.Equal(coins + 1, game.Coins);
+            Assert.Equal(3, UnityEngine.Object.FindObjectOfType<UIMissions>().GetComponentsInChildren<UIMission_Item>().Length);
         }
 
         [Fact]
@@ -58,10 +55,11 @@ namespace TurretFusion.Tests
         {
             var game = StartFarOn(g =>
             {
-                // a player who has claimed every other mission, fused 100 turrets and opened 50 pods
+                // a player who has claimed every other mission, fused 300 turrets (more than the 100 asked) and opened
+                // 50 pods
                 foreach (var mission in UnityEngine.Object.FindObjectOfType<MissionManager>().Items.Where(m => m.FileId != "Veteran"))
                     mission.ClaimCount = 1;
-                Merges(g, 100);
+                Merges(g, 300);
                 for (int i = 0; i < 50; i++)
                     g.GameStats.NotifyPodOpened();
             });

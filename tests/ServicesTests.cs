@@ -306,12 +306,28 @@ namespace TurretFusion.Tests
             Assert.Null(ButtonShowing("Claim"));
             Assert.Null(ButtonShowing("Rate"));
 
+            // Shortcut: the save also holds, in the place of "More games", a task that this version no longer has.
+            Game.MoreTask.FileID = "Retired";
+            Game.MoreTask.CompleteCount = Game.MoreTask.ClaimedCount = 1;
             GameRun.Restart();
             GameRun.Do("wait 3");
             Assert.Equal(1, Game.ReviewTask.ClaimedCount);
+            Assert.Equal(0, Game.MoreTask.ClaimedCount);
             OpenTab("BTN_InApp");
             Assert.Null(ButtonShowing("Rate"));
+            Assert.NotNull(ButtonShowing("More games"));
             Assert.NotNull(ButtonShowing("Follow"));
+
+            // With the tab closed, the last two offers go at once (shortcut: as a cloud save claimed on another
+            // device brings them); the next refresh drops both.
+            GameRun.Do("click Canvas/UIGame/BTN_TabClose");
+            foreach (var task in new[] { Game.FacebookTask, Game.TwitterTask })
+                task.CompleteCount = task.ClaimedCount = 1;
+            Assert.DoesNotContain("Exception", Printed("wait 3"));
+            OpenTab("BTN_InApp");
+            Assert.NotNull(ButtonShowing("More games"));
+            Assert.Null(ButtonShowing("Like"));
+            Assert.Null(ButtonShowing("Follow"));
         }
 
         [Fact]

@@ -44,6 +44,7 @@ public static partial class SceneBuilder
         rootCanvas.planeDistance = 10;
         canvas.gameObject.AddComponent<GraphicRaycaster>();
         var scaler = canvas.gameObject.AddComponent<CanvasScaler>();
+        scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
         scaler.referenceResolution = new Vector2(1080, 1920);
         guiManager = canvas.gameObject.AddComponent<GUIManagerTE>();
 
@@ -326,7 +327,7 @@ public static partial class SceneBuilder
         var item = row.gameObject.AddComponent<UISTowers_Item>();
         item.Shop = towerShop;
         item.RewardOverlayPrefab = rewardOverlay;
-        item.GoldUIMaterial = new Material(Shader.Find("Standard"));
+        item.GoldUIMaterial = new Material(Shader.Find("UI/Default"));
 
         item.Icon = Picture("Icon", UINode("Icon", row, -490, 0, 70, 70), Color.white, false);
         if (buyable)

@@ -130,6 +130,7 @@ public class GPGames : MonoBehaviour
         }
 
         loggingIn = false;
+        interactiveWanted = false;
         var callbacks = loginCallbacks.ToArray();
         loginCallbacks.Clear();
 

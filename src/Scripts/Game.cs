@@ -492,7 +492,7 @@ public class Game : MonoBehaviour
 
     void NotifyTimePassed(DateTime endTime, bool ignoreCurrent = true)
     {
-        NotifyCoinIncome(Mathf.Max(0,endTime.DayOfYear-LastUpdateTime.DayOfYear) * GameStats.DailyCoins);
+        NotifyCoinIncome(Mathf.Max(0,(endTime.Date-LastUpdateTime.Date).Days) * GameStats.DailyCoins);
 
         var time        = endTime - LastUpdateTime;
         var maxTime     = TimeSpan.FromSeconds(GameStats.MaxCollectionTime);
@@ -518,7 +518,7 @@ public class Game : MonoBehaviour
 
             hourEnd = Mathf.Min(endResume,hourEnd);
 
-            var averageProductionFactor = GetProductionFactor(LastUpdateTime+hourTime);
+            var averageProductionFactor = GetProductionFactor(endTime-time+hourTime);
 
             for (var i = 0; i < Stages.Length; i++)
             {
@@ -577,7 +577,8 @@ public class Game : MonoBehaviour
                                     var grunt = global::Stage.SelectChance(tower.Type.GruntTypes);
                                     if (grunt == null)
                                         Debug.LogError("Unable to find grunt for " + tower);
-                                    NotifyBioMassIncome(grunt.Income * averageProductionFactor);
+                                    else
+                                        NotifyBioMassIncome(grunt.Income * averageProductionFactor);
                                 }
                             }
                         }

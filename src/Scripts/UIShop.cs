@@ -111,6 +111,8 @@ public class UIShop : UITab
         // remove stale purchasables
         for (int i = taskPurchasables.Count - 1; i >= 0; i--)
         {
+            // the notification update below refreshes the list again, which may remove more than this one
+            if (i >= taskPurchasables.Count) continue;
             TaskPurchaseBridge<Item_IAP, UISInApp_Item>.TaskPurchasable p = taskPurchasables[i];
             bool invalid = p.Expired;
             if (!invalid && p.Item != null)

@@ -50,7 +50,8 @@ public class UIGradient : Graphic
             //The lowest time from both lists or 1.
             float  time  =  Mathf.Min(colorTime, alphaTime);
 
-            keyTimes.Add(time);
+            if(time > keyTimes[keyTimes.Count-1])
+                keyTimes.Add(time);
             
             //Advance key pointers.
             for(; iColor < colorKeys.Length  &&  time >= colorKeys[iColor].time-0.001f; ++iColor);

@@ -8,6 +8,7 @@ public class DLG_FailedRecreate : DLG_Confirm {
 	public Text TXT_Details;
 
 	public void Awake() {
+		base.Awake();
 		details = TXT_Details.text;
 	}
 

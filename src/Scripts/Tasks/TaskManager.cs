@@ -113,7 +113,7 @@ public class TaskManager : MonoBehaviour {
 
     public string GetAppId()
     {
-        return AndroidAppId;
+        return Application.platform == RuntimePlatform.IPhonePlayer ? iOSAppId : AndroidAppId;
     }
 
 	public string FillPlaceholders(string url) {
@@ -136,6 +136,7 @@ public class TaskManager : MonoBehaviour {
 			var task = i<Tasks.Length? Tasks[i] : null;
 			string id = task != null? task.FileID : string.Empty;
 			if (serializer.Serialize(ref id)) {
+				task = null;
 				for (int j=0; j<Tasks.Length; j++) {
 					if (Tasks[j].FileID == id) {
 						task = Tasks[j];

@@ -1415,7 +1415,7 @@ public class Tutorial : MonoBehaviour
 
                 float t3 = Easing.StatefulPowerInOut(time, Time.deltaTime / 0.3f, 1, 2);
                 cursor.localScale = Vector3.Lerp(cursor.localScale, Vector3.one, t3);
-                cursor.localPosition = Vector3.Lerp(cursor.localPosition, Vector3.one, t3);
+                cursor.localPosition = Vector3.Lerp(cursor.localPosition, Vector3.zero, t3);
             }
 
             Image image = Hand.GetComponentInChildren<Image>();

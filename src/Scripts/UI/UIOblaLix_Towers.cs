@@ -192,7 +192,7 @@ public class UISTowers : UITab
             Game.DLG_CoinPurchase.Show(result => { if (result) BuyItem(itemVis, currency, true); });
             return false;
         }
-        bool isFree = currency == "free";
+        bool isFree = currency == "free" || currency == "claim";
         if (Game.SpawnTower(item.Type, isFree) == null)
         {
             return false;
@@ -200,6 +200,7 @@ public class UISTowers : UITab
 
         switch (currency)
         {
+            case "claim":
             case "free":
                 break;
             case "bio":

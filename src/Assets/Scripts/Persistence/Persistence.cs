@@ -404,10 +404,9 @@ public class Persistence : MonoBehaviour
 
         if (this.EnableCloudSave && enableCloud)
         {
+            var id = this.NotifyLoadBegin();
             try
             {
-                var id = this.NotifyLoadBegin();
-
                 GPGames.Instance.SaveGame(data, result =>
                 {
                     this.NotifyLoadEnd(id);
@@ -425,6 +424,7 @@ public class Persistence : MonoBehaviour
             }
             catch (Exception e)
             {
+                this.NotifyLoadEnd(id);
                 Debug.LogError("Unable to save to cloud! " + e);
             }
         }

@@ -20,9 +20,9 @@ public class AnimatedField {
 
     public void Update(float dt) {
         if (Math.Abs(valueF - value) > 5000d) {
-            valueF = Easing.PowerEase((float)valueF, (float)value, 8f, dt * 5f, 0f);
+            valueF = value + Easing.PowerEase((float)(valueF - value), 0f, 8f, dt * 5f, 0f);
         } else {
-            valueF = Easing.PowerEase((float)valueF, (float)value, 7f, dt * 3f, 1f);
+            valueF = value + Easing.PowerEase((float)(valueF - value), 0f, 7f, dt * 3f, 1f);
         }
     }
 
