@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace TurretFusion.Tests
@@ -48,6 +49,16 @@ namespace TurretFusion.Tests
         static string Slot(string stage, int slot)
         {
             return "Game/" + stage + "/World/Slot" + slot;
+        }
+
+        // A finger on a slot's screen point, as the event system reports it.
+        static PointerEventData Finger(int id, Stage stage, int slot)
+        {
+            return new PointerEventData(null)
+            {
+                pointerId = id,
+                position = Camera.main.WorldToScreenPoint(stage.TowerSlots[slot].transform.position)
+            };
         }
 
         // Runs game time in small steps until the biomass changes; returns the change.
@@ -191,6 +202,40 @@ namespace TurretFusion.Tests
             Assert.True(laser.Shoot.TimeSince > interval - 0.6f);
             GameRun.Do("wait 0.6");
             Assert.True(laser.Shoot.TimeSince < 0.5f);
+        }
+
+        [Fact]
+        public void ASwipeOpensThePodsItCrossesAndLeavesEveryOtherTowerInItsSlot()
+        {
+            var game = StartPastTutorial();
+            var earth = game.Stages[0];
+            // What the Quick hands upgrade does.
+            game.Purchases.Execute("DragOpen", "dragopen=true", 1);
+            // Shortcut: pods dropped on known slots (the dropper picks random ones).
+            foreach (var i in new[] { 0, 1, 2, 3, 4, 6 })
+                earth.BoxDropper.DropTower(-1, earth.TowerSlots[i]);
+            GameRun.Do("wait 1");
+            GameRun.Do("drag " + Slot("Earth", 0) + " " + Slot("Earth", 2));
+            Assert.Equal(new[] { 0, 0 }, new[] { Tier(earth, 0), Tier(earth, 2) });
+
+            // Shortcut: the event system's calls for a swipe that lifts on the frame it reaches the next pod, and for
+            // one that a second finger joins there (the typed drag holds still before it lifts, with one finger).
+            var touch = UnityEngine.Object.FindObjectOfType<InteractionStage>();
+            foreach (var secondFinger in new[] { false, true })
+            {
+                int from = secondFinger ? 1 : 4, to = from + 2;
+                touch.OnPointerDown(Finger(0, earth, from));
+                touch.OnDrag(Finger(0, earth, to));
+                if (secondFinger)
+                {
+                    touch.OnPointerDown(Finger(1, earth, 5));
+                    touch.OnPointerUp(Finger(1, earth, 5));
+                }
+                touch.OnPointerUp(Finger(0, earth, to));
+                GameRun.Do("wait 1");
+                Assert.Equal(0, Tier(earth, from));
+                Assert.IsType<TowerBox>(earth.TowerSlots[to].Tower);
+            }
         }
 
         [Fact]

@@ -590,10 +590,9 @@ public class TowerDrag : MonoBehaviour
         if (Sound_Drop != null)
             Sound_Drop.Play();
 
-        if (tower != null)
+        if (tower != null && Dragging.Mode == TowerDrag.DragParameters.Modes.Tower)
         {
             Stage stage = Dragging.Stage;
-            tower.NotifyDragging(false, Dragging.Velocity);
 
 			TowerSlot destSlot = dest as TowerSlot;
 
@@ -639,7 +638,7 @@ public class TowerDrag : MonoBehaviour
         {
             if (Dragging.Started)
             {
-                if (Dragging.Source != null)
+                if (Dragging.Source != null && Dragging.Mode == TowerDrag.DragParameters.Modes.Tower)
                 {
                     Dragging.Source.Unlock();
                     Dragging.Source.Bind(Dragging.Tower, true);
