@@ -154,6 +154,9 @@ namespace TurretFusion.Tests
             Assert.Null(earth.TowerSlots[2].Tower);
             Assert.Equal(1, Tier(earth, 3));
             Assert.Equal(1, Reveal_TowerUnlocked.ShowCount);
+            var reveal = UnityEngine.Object.FindObjectOfType<Reveal_TowerUnlocked>();
+            Assert.All(new[] { reveal.BackgroundQuad, reveal.ForegroundQuad, reveal.GlowQuad },
+                q => Assert.Equal(4, q.GetComponent<MeshFilter>().sharedMesh.vertexCount));
             GameRun.Do("wait 6");
             Assert.Equal(0, Reveal_TowerUnlocked.ShowCount);
 

@@ -249,16 +249,29 @@ public static partial class SceneBuilder
         return root;
     }
 
-    // A plain quad renderer with its own material (the reveal sets the background's colours on its shared material).
+    // A plain quad, the mesh that GameObject.CreatePrimitive(PrimitiveType.Quad) gives, with its own material (the
+    // reveal sets the background's colours on its shared material).
     static MeshRenderer Quad(string name, Transform parent, Vector3 localPosition, float size, int layer)
     {
         var go = Node(name, parent);
         go.layer = layer;
         go.transform.localPosition = localPosition;
         go.transform.localScale = Vector3.one * size;
+        go.AddComponent<MeshFilter>().sharedMesh = QuadMesh();
         var renderer = go.AddComponent<MeshRenderer>();
         renderer.sharedMaterial = new Material(Shader.Find("Standard"));
         return renderer;
+    }
+
+    // Unity's built-in quad: a unit square in the XY plane, facing -Z.
+    static Mesh QuadMesh()
+    {
+        var mesh = new Mesh() { name = "Quad" };
+        mesh.vertices = new[] { new Vector3(-0.5f, -0.5f, 0f), new Vector3(0.5f, -0.5f, 0f), new Vector3(-0.5f, 0.5f, 0f), new Vector3(0.5f, 0.5f, 0f) };
+        mesh.normals = new[] { Vector3.back, Vector3.back, Vector3.back, Vector3.back };
+        mesh.uv = new[] { new Vector2(0f, 0f), new Vector2(1f, 0f), new Vector2(0f, 1f), new Vector2(1f, 1f) };
+        mesh.triangles = new[] { 0, 3, 1, 3, 0, 2 };
+        return mesh;
     }
 
     static TextMesh Text3D(string name, Transform parent, Vector3 localPosition, string text, int layer)

@@ -115,7 +115,7 @@ public class Reveal_TowerUnlocked : MonoBehaviour
         {
             // Tower animation
             // Shoot for a second after placement
-            if (TimeSinceShow >= 0.5f && TimeSinceShow - Time.deltaTime < 0.5f)
+            if (TimeSinceShow >= 0.5f && TimeSinceShow - Time.unscaledDeltaTime < 0.5f)
             {
                 // Hack for special edge cases
                 if (Tower is TowerLaser)
@@ -147,7 +147,7 @@ public class Reveal_TowerUnlocked : MonoBehaviour
         }
 
         // Flash when tower appears
-        if (TimeSinceShow >= 1.83f && TimeSinceShow - Time.deltaTime < 1.83f)
+        if (TimeSinceShow >= 1.83f && TimeSinceShow - Time.unscaledDeltaTime < 1.83f)
         {
             if (this.PulseParticles != null)
                 this.PulseParticles.Play();
@@ -190,6 +190,12 @@ public class Reveal_TowerUnlocked : MonoBehaviour
     {
         if (Scene.Instance != null && Scene.Instance.CameraManager != null)
             Scene.Instance.CameraManager.NotifyOpaqueOverlay(this, false);
+
+        Destroy(BackgroundQuad.material);
+        Destroy(ForegroundQuad.material);
+        Destroy(GlowQuad.material);
+        for (int i = 0; i < DetailRenderers.Length; i++)
+            Destroy(DetailRenderers[i].material);
     }
 
     void SetAPremult(Renderer ren, float a)
