@@ -180,6 +180,7 @@ public partial class Track : MonoBehaviour {
 	}
 
 	public TrackPosition GetNearestPoint(Vector3 position) {
+		if (nodes.Count == 0) return new TrackPosition(this);
 		float len = 0;
 		int closest = -1;
 		float closest_sq = float.MaxValue;

@@ -13,7 +13,7 @@ public class Track3D : MonoBehaviour {
 		public float Radius;
 		public Vector3 RDirection;
 
-		public Vector2 GetAt(float dst) {
+		public Vector3 GetAt(float dst) {
 			if (Radius == 0) return Position + Direction * dst;
 			Vector3 a = Direction;
 			Vector3 b = RDirection;
@@ -22,7 +22,7 @@ public class Track3D : MonoBehaviour {
 			return Position + (a * Mathf.Sin(t) + b * (1 - Mathf.Cos(t))) * r;
 		}
 
-		public Vector2 DirectionAt(float dst) {
+		public Vector3 DirectionAt(float dst) {
 			if (Radius == 0) return Direction;
 			Vector3 a = Direction;
 			Vector3 b = RDirection;
@@ -65,10 +65,10 @@ public class Track3D : MonoBehaviour {
 		if (nodes.Count == 0) return transform.position;
 		int n = GetNode(ref distance);
 		Node node = nodes[n];
-		Vector2 pos = node.GetAt(distance);
+		Vector3 pos = node.GetAt(distance);
 		if (xOff != 0) {
 			Vector2 dir = node.DirectionAt(distance);
-			pos += new Vector2(-dir.y, dir.x) * xOff;
+			pos += new Vector3(-dir.y, dir.x, 0) * xOff;
 		}
 		return transform.TransformPoint(pos);
 	}

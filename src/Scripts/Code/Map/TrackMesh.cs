@@ -37,7 +37,7 @@ public class TrackMesh : MonoBehaviour {
 				AddNodeVertices(vertices, texcoords, i, Mathf.Max(0, start - localDist), localDist);
 				if (n.Radius != 0) {
 					float len = Mathf.Min(n.Distance, end - localDist);
-					for (float pos = 0; pos < len; pos += 0.2f) {
+					for (float pos = Mathf.Max(0, start - localDist); pos < len; pos += 0.2f) {
 						Vector2 p = n.GetAt(pos);
 						Vector2 d = n.DirectionAt(pos);
 						Vector2 nr = new Vector2(d.y, -d.x);
