@@ -23,7 +23,7 @@ public class AudioSourceRandomizer : MonoBehaviour
     #endregion
     public void Play()
     {
-        Play(Vector3.zero);
+        Play(transform.position);
     }
     public void Play(Vector3 pos)
     {
@@ -35,6 +35,7 @@ public class AudioSourceRandomizer : MonoBehaviour
 
         source = Sources[lastPlayId++ % Sources.Length];
 
+        source.transform.position = pos;
         if (PitchFrom != PitchTo)
             source.pitch = Random.Range(PitchFrom, PitchTo);
 

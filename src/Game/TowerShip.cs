@@ -90,7 +90,7 @@ public class TowerShip : TowerPlanned
                     if (tower is TowerShip)
                         tp = ((TowerShip)tower).GetLogicalPosition();
 
-                    float dist = (tp - t).sqrMagnitude;
+                    float dist = (tp - transform.parent.TransformPoint(t)).sqrMagnitude;
                     if (dist < ldist)
                     {
                         ldist = dist;
@@ -108,15 +108,15 @@ public class TowerShip : TowerPlanned
                     }
                 }
             }
-            targetTime = Time.time + UnityEngine.Random.Range(1, 2);
-            targetDur = UnityEngine.Random.Range(2, 4);
+            targetTime = Time.time + UnityEngine.Random.Range(1f, 2f);
+            targetDur = UnityEngine.Random.Range(2f, 4f);
         }
     }
 
     // Return the position this tower will be in after whatever delays
     private Vector3 GetLogicalPosition()
     {
-        return targetTime > 0 ? target : transform.position;
+        return targetTime > 0 ? transform.parent.TransformPoint(target) : transform.position;
     }
 
 }

@@ -210,7 +210,7 @@ public class Stage : MonoBehaviour
 		float rng = rnd < 0 ? UnityEngine.Random.Range(0, sum) : rnd*sum;
 	
 		int index = start;
-		for (; index < end; index++) {
+		for (; index < end - 1; index++) {
 			rng -= grunts[index].Chance;
 			if (rng <= 0) {
 				break;
@@ -483,14 +483,14 @@ public class Stage : MonoBehaviour
 			}
 		}
 		else {
-			if (meta.Towers == null || meta.Towers.Length != Towers.Count) {
-				meta.Towers = new StageMeta.TowerMeta[Towers.Count];
-			}
-
 			try {
 				CleanupTowers();
 			}
 			catch {
+			}
+
+			if (meta.Towers == null || meta.Towers.Length != Towers.Count) {
+				meta.Towers = new StageMeta.TowerMeta[Towers.Count];
 			}
 
 			for (int i = 0; i < Towers.Count; i++) {
@@ -754,8 +754,8 @@ public class Stage : MonoBehaviour
 		}
 		if (BuffEntity != null) {
 			BuffEntity.Initialise(this);
+			BuffEntity.UpdateDrag(pos);
 		}
-		BuffEntity.UpdateDrag(pos);
 		return BuffEntity;
 	}
 

@@ -51,7 +51,7 @@ public class TowerSlot : MonoBehaviour {
 
     public void NotifySlam(bool sound=true) {
         Stage.Camera.Shake(0.05f, 0.1f);
-        if (SlamSound != null) {
+        if (sound && SlamSound != null) {
             SlamSound.Play(transform.position);
         }
         if (Stage.SmokeParticles != null) {

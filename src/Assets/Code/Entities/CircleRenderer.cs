@@ -53,6 +53,14 @@ public class CircleRenderer : MonoBehaviour
         UpdateMesh();
     }
 
+    public void OnDestroy()
+    {
+        if (mesh != null)
+        {
+            Destroy(mesh);
+        }
+    }
+
     void UpdateMesh()
     {
         if (mesh == null)

@@ -23,7 +23,9 @@ public class GoldenTurretGift : StageEntity
 		}
 
 		var instance = this.Instantiate (parent);
-		stage.AddItem (instance);
+		if (stage != null) {
+			stage.AddItem (instance);
+		}
 		return instance;
 	}
 

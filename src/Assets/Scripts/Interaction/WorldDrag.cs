@@ -63,7 +63,7 @@ public class WorldDrag : CameraDraggable
 	{
 		if (this.startPos != Vector2.zero)
 		{
-			base.transform.position = this.startPos.Y(base.transform.position.y);
+			this.Camera.transform.position = this.startPos.Y(this.Camera.transform.position.y);
 			this.startPos = new Vector2(0f, 0f);
 			this.dragActiveTime = Time.time;
 		}

@@ -239,7 +239,7 @@ public class Performance
     
     public void Defer(bool blacklist = true)
     {
-        if (Behaviour != null)
+        if (blacklist && Behaviour != null)
             this.Blacklist.Add(Behaviour);
         
         Cancel();
