@@ -90,7 +90,7 @@ public class TowerShip : TowerPlanned
                     if (tower is TowerShip)
                         tp = ((TowerShip)tower).GetLogicalPosition();
 
-                    float dist = (tp - transform.parent.TransformPoint(t)).sqrMagnitude;
+                    float dist = (transform.parent.InverseTransformPoint(tp) - t).sqrMagnitude;
                     if (dist < ldist)
                     {
                         ldist = dist;

@@ -35,6 +35,12 @@ public class Reveal_GiftUnlocked : MonoBehaviour {
     }
     public void OnEnable() { ShowCount++; }
     public void OnDisable() { ShowCount--; }
+    public void OnDestroy()
+    {
+        Destroy(BackgroundQuad.material);
+        Destroy(ForegroundQuad.material);
+        Destroy(GlowQuad.material);
+    }
 
     public void Initialize(GoldenTurretGift sourceGift, TowerType towerType, bool duplicate = false)
     {
