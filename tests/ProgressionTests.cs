@@ -31,7 +31,7 @@ namespace TurretFusion.Tests
             Assert.Equal("Fusion expert", Shown(Missions + "[1]/TXT_Title"));
             Assert.Equal("5 / 25", Shown(Missions + "[1]/TXT_Progress"));
             Assert.Equal(3, OpenMissionRows());
-            Assert.Equal(3, UnityEngine.Object.FindObjectOfType<UIMissions>().GetComponentsInChildren<UIMission_Item>().Length);
+            Assert.Equal(3, MissionRows().Length);
         }
 
         [Fact]
@@ -421,10 +421,14 @@ namespace TurretFusion.Tests
             Do("wait 1");
         }
 
+        static UIMission_Item[] MissionRows()
+        {
+            return UnityEngine.Object.FindObjectOfType<UIMissions>().GetComponentsInChildren<UIMission_Item>();
+        }
+
         static int OpenMissionRows()
         {
-            return UnityEngine.Object.FindObjectOfType<UIMissions>().GetComponentsInChildren<UIMission_Item>()
-                .Count(row => row.Mission.ClaimCount == 0);
+            return MissionRows().Count(row => row.Mission.ClaimCount == 0);
         }
 
         static int Asteroids(Game game)
