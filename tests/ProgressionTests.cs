@@ -231,17 +231,19 @@ namespace TurretFusion.Tests
 
             // nothing else earns: the biomass rises by whole planets
             var perPlanet = stage.BlackHole.IncomePerLevel * 2 * game.ProductionFactor;
+            // a planet spawned high falls for up to some 45 s
             var before = game.GameStats.TotalBiomass;
-            Do("wait 15");
+            for (int i = 0; i < 60 && game.GameStats.TotalBiomass == before; i++)
+                Do("wait 1");
             var planets = (game.GameStats.TotalBiomass - before) / perPlanet;
             Assert.True(planets >= 1);
             Assert.Equal(Math.Round(planets), planets, 3);
 
             while (stage.BlackHole.TimeSinceSpawn < 2.5f || stage.BlackHole.TimeSinceSpawn > 4f)
                 Do("wait 0.25");
-            var count = stage.World.GetComponentsInChildren<BlackHoleEntity>().Length;
+            // a falling planet may be swallowed meanwhile: the tap's spawn shows in the clock it resets
             Do("tap 540 700");
-            Assert.Equal(count + 1, stage.World.GetComponentsInChildren<BlackHoleEntity>().Length);
+            Assert.True(stage.BlackHole.TimeSinceSpawn < 1);
         }
 
         [Fact]
