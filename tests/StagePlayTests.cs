@@ -374,7 +374,8 @@ namespace TurretFusion.Tests
             var drop = new Vector3(540, 700, 0);
             var from = Camera.main.WorldToScreenPoint(ship.transform.position);
             GameRun.Do("drag " + Number(from.x) + " " + Number(from.y) + " " + Number(drop.x) + " " + Number(drop.y));
-            GameRun.Do("wait 3");
+            // it settles within a second, and wanders off at random a second or more later
+            GameRun.Do("wait 1.5");
             var at = Camera.main.WorldToScreenPoint(ship.transform.position);
             Assert.True(Vector2.Distance(at, drop) < 150, "ship at " + at);
 
