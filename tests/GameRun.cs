@@ -30,6 +30,15 @@ namespace TurretFusion.Tests
             Program.Start();
         }
 
+        // Runs game time in small steps until the biomass changes; returns the change.
+        public static double WaitForIncome(float limit)
+        {
+            var before = Game.BioMass;
+            for (var t = 0f; t < limit && Game.BioMass == before; t += 0.05f)
+                Do("wait 0.05");
+            return Game.BioMass - before;
+        }
+
         public static string Do(string command)
         {
             var answer = TypedInput.Execute(command);

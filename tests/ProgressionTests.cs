@@ -232,10 +232,7 @@ namespace TurretFusion.Tests
             // nothing else earns: the biomass rises by whole planets
             var perPlanet = stage.BlackHole.IncomePerLevel * 2 * game.ProductionFactor;
             // a planet spawned high falls for up to some 45 s
-            var before = game.GameStats.TotalBiomass;
-            for (int i = 0; i < 60 && game.GameStats.TotalBiomass == before; i++)
-                Do("wait 1");
-            var planets = (game.GameStats.TotalBiomass - before) / perPlanet;
+            var planets = GameRun.WaitForIncome(60) / perPlanet;
             Assert.True(planets >= 1);
             Assert.Equal(Math.Round(planets), planets, 3);
 

@@ -61,15 +61,6 @@ namespace TurretFusion.Tests
             };
         }
 
-        // Runs game time in small steps until the biomass changes; returns the change.
-        static double WaitForIncome(float limit)
-        {
-            var before = GameRun.Game.BioMass;
-            for (var t = 0f; t < limit && GameRun.Game.BioMass == before; t += 0.05f)
-                GameRun.Do("wait 0.05");
-            return GameRun.Game.BioMass - before;
-        }
-
         static string Number(float value)
         {
             return value.ToString("0.###", CultureInfo.InvariantCulture);
@@ -117,7 +108,7 @@ namespace TurretFusion.Tests
             var earth = game.Stages[0];
             Place(earth, 0, 2);
             var income = earth.TowerTypes[0].GruntTypes[0].Grunt.Income * game.ProductionFactor;
-            Assert.Equal(income, WaitForIncome(4), 3);
+            Assert.Equal(income, GameRun.WaitForIncome(4), 3);
             var popup = earth.World.GetComponentsInChildren<IncomeDisplay>().Single();
             Assert.Equal("+" + UIGame.StringifyCost(income), popup.TextMesh.text);
             GameRun.Do("wait 3");
