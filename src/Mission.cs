@@ -68,16 +68,16 @@ public class Mission : MonoBehaviour
 
     public float GetCompletePercentage()
     {
-        float num = 0f;
-        float num2 = 0f;
+        float done = 0f;
+        float total = 0f;
         for (int i = 0; i < this.Parameters.Length; i++)
         {
             Mission.Parameter parameter = this.Parameters[i];
             float value = this.GetValue(parameter.Variable);
-            num += Mathf.Min(value, parameter.Count);
-            num2 += parameter.Count;
+            done += Mathf.Min(value, parameter.Count);
+            total += parameter.Count;
         }
-        return num / num2;
+        return done / total;
     }
 
     public float GetValue(Mission.Parameter.Variables variable)
@@ -109,7 +109,7 @@ public class Mission : MonoBehaviour
             case Parameter.Variables.RestartCount:
                 return this.Game.GameStats.RestartCount;
             case Parameter.Variables.UniqueTowers:
-                int num = 0;
+                int count = 0;
                 for (int i = 0; i < this.Game.Stages.Length; i++)
                 {
                     Stage stage = this.Game.Stages[i];
@@ -117,11 +117,11 @@ public class Mission : MonoBehaviour
                     {
                         if (stage.GetTowerCount(stage.TowerTypes[j]) > 0)
                         {
-                            num++;
+                            count++;
                         }
                     }
                 }
-                return num;
+                return count;
         }
         throw new System.ArgumentOutOfRangeException("variable");
     }

@@ -915,8 +915,8 @@ public class Game : MonoBehaviour
         // Play some flashy effects
         if (isReward)
         {
-            var gameState = FindObjectOfType<UIGame>();
-            gameState.NavigateToSelf();
+            var gameUI = FindObjectOfType<UIGame>();
+            gameUI.NavigateToSelf();
 
             var spawn = UnityExt.Instantiate(TowerRevealPrefab, spawned_stage.World, true, false);
             var slot = spawned_stage.GetSlotForTower(tower);

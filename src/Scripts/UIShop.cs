@@ -349,15 +349,15 @@ public class UIShop : UITab
 
     public override void UpdateNotificationIcon()
     {
-        bool flag = false;
+        bool show = false;
 
         if (!IsActive)
         {
-            int v = GetNotificationHash();
+            int hash = GetNotificationHash();
 
-            flag = (v != 0 && v != LastNotificationHash);
+            show = (hash != 0 && hash != LastNotificationHash);
         }
 
-        ICO_Notification.gameObject.SetActive(flag);
+        ICO_Notification.gameObject.SetActive(show);
     }
 }

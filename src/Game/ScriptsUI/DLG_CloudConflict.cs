@@ -15,12 +15,12 @@ public class DLG_CloudConflict : DialogBox {
 
 	public void Show(System.Action<Results> onResult, GameMeta local, GameMeta cloud) {
 		OnResult = onResult;
-		LocalStats.text = StritifyStats(local);
-		CloudStats.text = StritifyStats(cloud);
+		LocalStats.text = StringifyStats(local);
+		CloudStats.text = StringifyStats(cloud);
 		base.Show();
 	}
 
-	string StritifyStats(GameMeta game) {
+	string StringifyStats(GameMeta game) {
 		return UIGame.StringifyCost((long)game.Coins) + " Coins\n" + UIGame.StringifyCost((long)game.Biomass) + " Biomass";
 	}
 

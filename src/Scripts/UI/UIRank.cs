@@ -63,8 +63,8 @@ public class UIRank : MonoBehaviour
             if (curTime > nextTime)
             {
                 // Just divided - time to spawn a sparkle
-                int re = Random.Range(0, sparklePointContainer.childCount);
-                SparkleParticles.transform.position = sparklePointContainer.GetChild(re).position;
+                int point = Random.Range(0, sparklePointContainer.childCount);
+                SparkleParticles.transform.position = sparklePointContainer.GetChild(point).position;
                 SparkleParticles.Emit(1);
             }
         }

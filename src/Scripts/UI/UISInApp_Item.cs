@@ -175,12 +175,12 @@ public class UISInApp_Item : MonoBehaviour
         if (endTime > DateTime.Now && endTime < DateTime.MaxValue)
         {
             var diff = endTime - DateTime.Now;
-            int mnutes = diff.Minutes;
-            if (mnutes < 1)
+            int minutes = diff.Minutes;
+            if (minutes < 1)
             {
-                mnutes = Mathf.RoundToInt((float)diff.TotalSeconds);
+                minutes = Mathf.RoundToInt((float)diff.TotalSeconds);
             }
-            if (Changed(ref cost, (-999 - mnutes)))
+            if (Changed(ref cost, (-999 - minutes)))
             {
                 TXT_Buy.text = diff.TotalMinutes < 1 ? diff.TotalSeconds.ToString("00") + "s" :
                     diff.TotalHours < 1 ? diff.Minutes.ToString("00") + "m" :

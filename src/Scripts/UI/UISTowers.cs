@@ -25,7 +25,7 @@ public class UISTowers : UITab
     private int oldUnlockedTowersId = 0;
     private int oldMaxTowerLevel = 0;
 
-    public void RequireItems(int utowerC = -1)
+    public void RequireItems(int unlockedCount = -1)
     {
         if (AllTowerTypes == null || AllTowerTypes.Length == 0)
         {
@@ -38,17 +38,17 @@ public class UISTowers : UITab
         }
         try
         {
-            if (utowerC == -1)
+            if (unlockedCount == -1)
             {
-                utowerC = UnlockedTowersId + 1;
+                unlockedCount = UnlockedTowersId + 1;
             }
-            while (Items.Count > utowerC && Items.Count > 0)
+            while (Items.Count > unlockedCount && Items.Count > 0)
             {
                 var item = Items[Items.Count - 1];
                 Destroy(item.gameObject);
                 Items.RemoveAt(Items.Count - 1);
             }
-            while (Items.Count < utowerC && Items.Count < AllTowerTypes.Length)
+            while (Items.Count < unlockedCount && Items.Count < AllTowerTypes.Length)
             {
                 var tvis = ItemPrefab.Instantiate(ItemListParent, false, false);
                 tvis.SetValue(new Item(this, Items.Count));

@@ -251,8 +251,8 @@ public partial class PurchaseManager : MonoBehaviour, IStoreListener
 
             case "dailycoins":
                 {
-                    var percentage = int.Parse(args[0]);
-                    this.Game.GameStats.DailyCoins = percentage;
+                    var coins = int.Parse(args[0]);
+                    this.Game.GameStats.DailyCoins = coins;
                 }
                 break;
 
