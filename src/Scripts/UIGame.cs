@@ -270,7 +270,7 @@ public class UIGame : UIPage
             if (loading_cloud) {
                 Color c = IMG_LoadSpinner.color;
                 IMG_LoadSpinner.color = c.SetA(Mathf.Clamp01(c.a+Time.deltaTime*2));
-                IMG_LoadSpinner.transform.localRotation = Quaternion.AngleAxis((0.5f - 0.5f*Mathf.Cos(Time.time%1*3.1415926535f))*-180, Vector3.forward);
+                IMG_LoadSpinner.transform.localRotation = Quaternion.AngleAxis((0.5f - 0.5f*Mathf.Cos(Time.time%1*Mathf.PI))*-180, Vector3.forward);
             } else {
                 IMG_LoadSpinner.color = IMG_LoadSpinner.color.SetA(0);
             }

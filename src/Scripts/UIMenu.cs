@@ -137,7 +137,7 @@ public class UIMenu : UIPage
             bool loading = Game.Persistence.IsLoadingOrLoggingIn;
             GP_LoadSpinner.gameObject.SetActive(loading);
             if (loading) {
-                GP_LoadSpinner.localRotation = Quaternion.AngleAxis((0.5f - 0.5f*Mathf.Cos(Time.time%1*3.1415926535f))*-180, Vector3.forward);
+                GP_LoadSpinner.localRotation = Quaternion.AngleAxis((0.5f - 0.5f*Mathf.Cos(Time.time%1*Mathf.PI))*-180, Vector3.forward);
             }
         }
         if (GP_CloudBtn != null) {

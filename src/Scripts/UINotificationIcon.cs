@@ -19,7 +19,7 @@ public class UINotificationIcon : MonoBehaviour {
     public void LateUpdate () {
         RectTransform self = (RectTransform)transform;
         float modTime = (Time.time + Mathf.Abs(GetInstanceID()%150/16f)) % 12;
-        float mul = Mathf.Sin(Time.time*3.1415926535f);
+        float mul = Mathf.Sin(Time.time*Mathf.PI);
         float bubble = Mathf.Sin(modTime*6*4) * Mathf.Pow(0.001f, modTime);
 
         self.localScale = Vector3.one * Easing.BubbleEase(0f, 1f, 1f, 3f, Mathf2.Unlerp(0f, 0.8f, TimeSinceActivation)) * 

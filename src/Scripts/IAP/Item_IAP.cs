@@ -121,7 +121,7 @@ public  class  Item_IAP : MonoBehaviour
         hoursLeft  = -1;
         if(Bonus.BonusFactor  >  1.0f)
         {
-            long  now  = System.DateTime.Now.Ticks  / 36000000000L;
+            long  now  = System.DateTime.Now.Ticks  / System.TimeSpan.TicksPerHour;
             int  index  = (int)(now / (Bonus.BonusIntervalDays  *  24));
             int  periodStart  = index  *  Bonus.BonusIntervalDays  *  24;
             int  periodEnd  = periodStart  + Bonus.BonusActiveDays  *  24;
