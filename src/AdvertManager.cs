@@ -58,10 +58,7 @@ public class AdvertManager : MonoBehaviour
 
     public static bool SendBack()
     {
-        if (HeyzapAds.OnBackPressed())
-        return true;
-
-       return  false;
+        return HeyzapAds.OnBackPressed();
     }
     void Heyzap_Listener(string adState, string tag)
     {

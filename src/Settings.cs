@@ -16,10 +16,8 @@ public class Settings : MonoBehaviour
 
 	public void Start()
 	{
-		float soundMusicVolume = GetAudioValue(MusicVolumeKey, "musicVol");
-		float soundSoundVolume = GetAudioValue(SoundVolumeKey, "soundVol");
-		SetMusicVolume(soundMusicVolume);
-		SetSoundVolume(soundSoundVolume);
+		SetMusicVolume(GetAudioValue(MusicVolumeKey, "musicVol"));
+		SetSoundVolume(GetAudioValue(SoundVolumeKey, "soundVol"));
 		
 		screenShake = (PlayerPrefs.GetInt(ScreenShakeKey, 1) != 0);
 		notifications = (PlayerPrefs.GetInt(NotificationsKey, 1) != 0);

@@ -36,9 +36,7 @@ public class UIMissions : MonoBehaviour
 
     public bool GetHasClaimable()
     {
-        if (GetClaimableCount() > 0)
-            return true;
-        return false;
+        return GetClaimableCount() > 0;
     }
 
     public void Start()

@@ -978,7 +978,7 @@ public class Game : MonoBehaviour
         s2                  = Stages[st+1];
 
         // calculate id from size, update
-        var newStageId   = (float)(st + (newSize - s1.Size) / (s2.Size - s1.Size));
+        var newStageId   = st + (newSize - s1.Size) / (s2.Size - s1.Size);
         stageId             = Mathf2.SoftClamp(stageId,newStageId-stageId,0,gsid,10);
 
         // disable lerping

@@ -121,7 +121,7 @@ public class UIGame : UIPage
         ) >= 0.5f) {
             return false;
         }
-        return GetTabActivation() < 0.9f;;
+        return GetTabActivation() < 0.9f;
     }
     
     float oldActiv = -1;
@@ -380,8 +380,7 @@ public class UIGame : UIPage
         return true;
     }
     static long Shortify (float cost) {
-        float stepSize = 10;
-        stepSize = cost >= 100000000000f ? 
+        float stepSize = cost >= 100000000000f ? 
                 1000000000f :
             cost >= 1000000000f ? 
                 100000000f

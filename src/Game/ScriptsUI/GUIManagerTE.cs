@@ -7,10 +7,10 @@ public class GUIManagerTE : GUIManager {
 
 	public DialogBox[] Dialogs;
 	public UIMenu Menu;
-	public UnityEngine.Audio.AudioMixer Mixer;
+	public AudioMixer Mixer;
 	public bool EnableDPIScaling = true;
 
-	public UnityEngine.UI.CanvasScaler Scaler;
+	public CanvasScaler Scaler;
 	Vector2 scalerRes;
 
 	public Image WhiteIntro;
@@ -46,8 +46,7 @@ public class GUIManagerTE : GUIManager {
 		WhiteIntro.enabled = white < 1;
 		if (WhiteIntro.enabled) {
 			var wa = Mathf2.Unlerp(0, 0.1f, Time.timeSinceLevelLoad);
-			Color c = Color.white;
-			c = Color.Lerp(Color.black, Color.white, wa);
+			Color c = Color.Lerp(Color.black, Color.white, wa);
 			c.a = wa >= 1 ? 0 : 1;
 			c *= Easing.PowerOut(1, 0, 2, white);
 			WhiteIntro.color = c;

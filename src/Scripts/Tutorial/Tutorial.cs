@@ -174,7 +174,7 @@ public class Tutorial : MonoBehaviour
             serializer.Serialize(ref count);
             for (int i = 0; i < count; i++)
             {
-                string str = serializer.SerializeInline(string.Empty);
+                serializer.SerializeInline(string.Empty);
             }
         }
     }
@@ -727,7 +727,7 @@ public class Tutorial : MonoBehaviour
                 {
                     Hand = UnityExt.Instantiate(HandPrefab, MenuUI.transform, true, false),
                 };
-                DLG_EnableBannerAds.Show(new Action<bool>(result =>
+                DLG_EnableBannerAds.Show(result =>
                 {
                     if (result)
                     {
@@ -735,7 +735,7 @@ public class Tutorial : MonoBehaviour
                         MenuUI.OpenSettings();
                         hand2.DoPressAnim(MenuUI.AdsToggle.transform);
                     }
-                }));
+                });
                 while (DLG_EnableBannerAds.isActiveAndEnabled || (!Scene.Instance.Settings.GetBannerAds() && MenuUI.SettingsUI.isActiveAndEnabled))
                 {
                     hand2.Update();
@@ -1285,7 +1285,7 @@ public class Tutorial : MonoBehaviour
                 return Vector3.zero;
             }
 
-            if ((object)cmp.transform is RectTransform)
+            if (cmp.transform is RectTransform)
             {
                 RectTransform rtransform = (RectTransform)cmp.transform;
                 Canvas canvas = cmp.GetComponentInParent<Canvas>();

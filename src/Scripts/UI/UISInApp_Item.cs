@@ -281,7 +281,7 @@ public class UISInApp_Item : MonoBehaviour
         gameObject.SetActive(active);
         if (active && transform.childCount == 2)
         {
-            var prTrans = (RectTransform)PrereqTransform;
+            var prTrans = PrereqTransform;
             var rectTrans = PanelTransform;
             var rectOfs = rectTrans.offsetMin;
             if (!string.IsNullOrEmpty(Item.PrereqShortName))

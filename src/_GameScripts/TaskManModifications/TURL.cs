@@ -7,13 +7,11 @@ public class TURL : TaskItem {
 
     public string GetURL()
     {
-        string url = null;
-        url = AndroidURL;
-        return TaskManager.GetForInstance(this).FillPlaceholders(url);
+        return TaskManager.GetForInstance(this).FillPlaceholders(AndroidURL);
     }
 
     public override bool GetIsReady() {
-		return !System.String.IsNullOrEmpty(GetURL());
+		return !string.IsNullOrEmpty(GetURL());
 	}
 	public override void Begin(System.Action<bool> onComplete) {
         if(onComplete != null)

@@ -102,8 +102,7 @@ public class Persistence : MonoBehaviour
             return internalPath;
         }
         
-        var location = Application.persistentDataPath + "/save.sav";
-        return location;
+        return Application.persistentDataPath + "/save.sav";
     }
 
     public void TryLoadCloud(Game game)
@@ -225,11 +224,11 @@ public class Persistence : MonoBehaviour
                 }
                 else
                 {
-                    var ev = "LocalSaveError";
-                    var param = new Dictionary<string, object>();
-                    param.Add("game_version", Persistence.SerialVersion);
-                    param.Add("save_version", serialVersion);
-                    UnityEngine.Analytics.Analytics.CustomEvent(ev, param);
+                    UnityEngine.Analytics.Analytics.CustomEvent("LocalSaveError", new Dictionary<string, object>
+                    {
+                        { "game_version", Persistence.SerialVersion },
+                        { "save_version", serialVersion },
+                    });
 
                     if (DLG_LocalDisabled != null)
                     {
@@ -392,7 +391,7 @@ public class Persistence : MonoBehaviour
             metas[i] = stages[i].GetMeta(metas[i]);
         }
 
-        var data = (byte[])null;
+        byte[] data;
 
         using (var stream = new MemoryStream())
         {
@@ -466,7 +465,6 @@ public class Persistence : MonoBehaviour
         var gameMeta = new GameMeta();
         
         var serializer = new SerialReader(new MemoryStream(data)) { Version = Persistence.SerialVersion };
-        serializer.Version = Persistence.SerialVersion;
 
         Serialize(serializer, ref gameMeta, null);
 
@@ -491,7 +489,6 @@ public class Persistence : MonoBehaviour
     public void LoadGame(Stream stream, Game game)
     {
         var serializer = new SerialReader(stream) { Version = Persistence.SerialVersion };
-        serializer.Version = Persistence.SerialVersion;
 
         var gameMeta = new GameMeta();
         if (game != null)

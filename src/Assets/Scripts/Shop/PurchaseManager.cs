@@ -136,12 +136,12 @@ public partial class PurchaseManager : MonoBehaviour, IStoreListener
         Game.GameStats.NotifyUpgradePurchase(item, currency);
         Game.UpdateGifts();
 
-        var ev = "buy";
-        var param = new Dictionary<string, object>();
-        param.Add("name", GetItemId(item));
-        param.Add("currency", currency);
-        param.Add("factor", factor);
-        Analytics.CustomEvent(ev, param);
+        Analytics.CustomEvent("buy", new Dictionary<string, object>
+        {
+            { "name", GetItemId(item) },
+            { "currency", currency },
+            { "factor", factor },
+        });
     }
 
     public bool IsItemActive(Item_IAP value)
@@ -364,7 +364,7 @@ public partial class PurchaseManager : MonoBehaviour, IStoreListener
                 var id = serializer.SerializeInline(string.Empty);
                 var purchaseCount = serializer.SerializeInline(0);
 
-                var item = (Item_IAP)null;
+                Item_IAP item = null;
 
                 for (var j = 0; j < this.Items.Length; j++)
                 {

@@ -29,7 +29,7 @@ public class DialogManager : MonoBehaviour, IPointerDownHandler {
 		}
 	}
 
-	public System.Collections.Generic.List<SpeechInstance> ActiveInstances = new List<SpeechInstance>();
+	public List<SpeechInstance> ActiveInstances = new List<SpeechInstance>();
 	public DCharacter[] Characters;
 	public UIGame GameUI;
 	public float GameYOffset = 150;
