@@ -12,9 +12,9 @@ public class UIMissions : MonoBehaviour
 
     public Mission[] Items { get { return Missions.Items; } }
 
-    public  int  DismissedClaimables;
+    public int DismissedClaimables;
 
-    public  AudioSourceRandomizer  Sound_Claim;
+    public AudioSourceRandomizer Sound_Claim;
 
     List<UIMission_Item> visuals = new List<UIMission_Item>();
 
@@ -54,7 +54,7 @@ public class UIMissions : MonoBehaviour
             Mission mission = Items[i];
             UIMission_Item visual = visualIndex < visuals.Count ? visuals[visualIndex] : null;
 
-            bool prereqSatisfied  = mission.Prerequisite == null  ||  mission.Prerequisite.GetIsFulfilled();
+            bool prereqSatisfied = mission.Prerequisite == null || mission.Prerequisite.GetIsFulfilled();
             bool show = LimitCount == 0 ? (mission.ShowWhenComplete || !mission.GetIsComplete()) && prereqSatisfied : missionsAdded < LimitCount && !mission.GetIsComplete() && prereqSatisfied;
 
             if (visual != null && visual.Mission != mission)
@@ -107,7 +107,7 @@ public class UIMissions : MonoBehaviour
         DismissedClaimables = GetClaimableCount();
     }
 
-    public  void  Serialize(Serializer  serializer)
+    public void Serialize(Serializer serializer)
     {
         if(serializer.Version < 10)
         {
@@ -119,7 +119,7 @@ public class UIMissions : MonoBehaviour
             serializer.SerializeInline(Items.Length);
             for(int i = 0; i < Items.Length; ++i)
             {
-                Mission  mission  =  Items[i];
+                Mission mission = Items[i];
 
                 serializer.SerializeInline(mission.FileId);
                 serializer.SerializeInline(mission.ClaimCount);
@@ -127,18 +127,18 @@ public class UIMissions : MonoBehaviour
         }
         else
         {
-            int  count  =  serializer.SerializeInline(0);
+            int count = serializer.SerializeInline(0);
             for(int i = 0; i < count; ++i)
             {
-                string  fileId  =  serializer.SerializeInline(string.Empty);
-                int  claims  =  serializer.SerializeInline(0);
+                string fileId = serializer.SerializeInline(string.Empty);
+                int claims = serializer.SerializeInline(0);
 
-                Mission  mission  =  null;
+                Mission mission = null;
                 for(int j = 0; j < Items.Length; ++j)
                 {
                     if(Items[j].FileId == fileId)
                     {
-                        mission  =  Items[j];
+                        mission = Items[j];
                         break;
                     }
                 }
@@ -149,7 +149,7 @@ public class UIMissions : MonoBehaviour
                     continue;
                 }
 
-                mission.ClaimCount  =  claims;
+                mission.ClaimCount = claims;
             }
         }
 
@@ -161,8 +161,8 @@ public class UIMissions : MonoBehaviour
 			return;
 		}
 		
-		PurchaseManager  purchases  =  Scene.Instance.Purchases;
-		if(purchases  !=  null)
+		PurchaseManager purchases = Scene.Instance.Purchases;
+		if(purchases != null)
 		{
 			purchases.NotifyPurchase(mission.Reward, "mission");
 			mission.NotifyClaimed();

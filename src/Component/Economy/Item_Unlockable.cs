@@ -11,33 +11,33 @@ public class Item_Unlockable : MonoBehaviour
     }
 
     [Multiline]
-    public  string  Description;
+    public string Description;
 
-    public  int  Cost;
-    public  int  GemCost;
+    public int Cost;
+    public int GemCost;
 
-    public  Item_Unlockable  Prereq;
+    public Item_Unlockable Prereq;
 
-    public  int  RequiredTowerLevel  = -1;
+    public int RequiredTowerLevel = -1;
 
-    public  string  Command;
+    public string Command;
 
-    public  States  State;
+    public States State;
 
-    public  bool  ShowWhenUnlocked;
+    public bool ShowWhenUnlocked;
 
-    public  string  CostStr
+    public string CostStr
     {
-        get  { return UIGame.StringifyCost(Cost);  }
+        get { return UIGame.StringifyCost(Cost); }
     }
 
-    public  string  GemCostStr
+    public string GemCostStr
     {
-        get  { return UIGame.StringifyCost(GemCost);  }
+        get { return UIGame.StringifyCost(GemCost); }
     }
 
-    public  bool  Unlocked
+    public bool Unlocked
     {
-        get  { return  State == States.Unlocked;  }
+        get { return State == States.Unlocked; }
     }
 }
