@@ -289,9 +289,8 @@ public class UIGame : UIPage
     }
 
     public void SetBarActivation (float activation) {
-        float aa = activation;
-        Vector2 nextAnchorMin = Vector2.Lerp(rtInfo.Transform.anchorMin, new Vector2(0, 1), aa);
-        Vector2 nextOffsetMin = Vector2.Lerp(rtInfo.Transform.offsetMin, new Vector2(0, 2000), aa);
+        Vector2 nextAnchorMin = Vector2.Lerp(rtInfo.Transform.anchorMin, new Vector2(0, 1), activation);
+        Vector2 nextOffsetMin = Vector2.Lerp(rtInfo.Transform.offsetMin, new Vector2(0, 2000), activation);
         rtInfo.Transform.anchorMin = nextAnchorMin;
         rtInfo.Transform.offsetMin = nextOffsetMin;
     }

@@ -58,8 +58,7 @@ public class UISInApp : UIShop
     public void RestorePurchases()
     {
         var pmanager = Scene.Instance.Purchases;
-        bool r = pmanager.RestorePurchases();
-        if (!r)
+        if (!pmanager.RestorePurchases())
         {
             DLG_RestoreFailed.Show(
                 "Restore failed",
