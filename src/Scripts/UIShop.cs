@@ -228,7 +228,7 @@ public class UIShop : UITab
         if (!CanBuyItem(item, currency)) return false;
         if (currency == "task") return true;
         PurchaseManager purchases = Scene.Instance.Purchases;
-        DateTime endTime = purchases.GetItemEndTime(item);
+        DateTime? endTime = purchases.GetItemEndTime(item);
         if (endTime > DateTime.Now) return false;
         return true;
     }
@@ -244,7 +244,8 @@ public class UIShop : UITab
 
     public bool CanBuyItem(UISInApp_Item item)
     {
-        return CanBuyItem(item.Item, item.Currency);
+        string currency = item.Currency;
+        return CanBuyItem(item.Item, currency);
     }
     public virtual bool CanBuyItem(Item_IAP item, string currency)
     {
@@ -254,7 +255,7 @@ public class UIShop : UITab
         {
             // free always available
             case "claim":
-            case "free": return item != null;
+            case "free": return item != null && true;
             case "reward":
             case "task": return item != null && EnableCurrency_Rewards;
             case "$": return item != null && EnableCurrency_IAP && item.Data.IAPPurchasable;

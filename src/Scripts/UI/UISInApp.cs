@@ -58,7 +58,8 @@ public class UISInApp : UIShop
     public void RestorePurchases()
     {
         var pmanager = Scene.Instance.Purchases;
-        if (!pmanager.RestorePurchases())
+        bool r = pmanager.RestorePurchases();
+        if (!r)
         {
             DLG_RestoreFailed.Show(
                 "Restore failed",

@@ -364,7 +364,7 @@ public partial class PurchaseManager : MonoBehaviour, IStoreListener
                 var id = serializer.SerializeInline(string.Empty);
                 var purchaseCount = serializer.SerializeInline(0);
 
-                Item_IAP item = null;
+                var item = (Item_IAP)null;
 
                 for (var j = 0; j < this.Items.Length; j++)
                 {
