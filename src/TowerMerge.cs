@@ -80,22 +80,22 @@ public class TowerMerge : MonoBehaviour
 			UnityEngine.Object.Destroy(anim);
 		}
 
-		foreach (var anim in Tower1.GetComponentsInChildren<ParticleSystem>())
+		foreach (var particles in Tower1.GetComponentsInChildren<ParticleSystem>())
 		{
-			UnityEngine.Object.Destroy(anim);
+			UnityEngine.Object.Destroy(particles);
 		}
-		foreach (var anim in Tower2.GetComponentsInChildren<ParticleSystem>())
+		foreach (var particles in Tower2.GetComponentsInChildren<ParticleSystem>())
 		{
-			UnityEngine.Object.Destroy(anim);
+			UnityEngine.Object.Destroy(particles);
 		}
 
-		foreach (var anim in Tower1.GetComponentsInChildren<Renderer>(true))
+		foreach (var renderer in Tower1.GetComponentsInChildren<Renderer>(true))
 		{
-			anim.enabled = true;
+			renderer.enabled = true;
 		}
-		foreach (var anim in Tower2.GetComponentsInChildren<Renderer>(true))
+		foreach (var renderer in Tower2.GetComponentsInChildren<Renderer>(true))
 		{
-			anim.enabled = true;
+			renderer.enabled = true;
 		}
 
 		if (this.Sound_Start != null)
@@ -133,14 +133,14 @@ public class TowerMerge : MonoBehaviour
 
     public void LateUpdate()
 	{
-        float mergeTime = this.TimeSinceMerge;
+        float timeSinceMerge = this.TimeSinceMerge;
 		const float maxDuration = 0.8f;
 		const float durationNext = 0.8f;
 
 		Quaternion invOldRot = Quaternion.Inverse(this.OldTowerType.TowerPrefab.Pivot.rotation);
 		Vector3 pivotAxis = this.Tower1Pivot != null ? this.Tower1Pivot.rotation * invOldRot * Vector3.forward : Vector3.forward;
 
-		bool hasSlammed = false;
+		bool slammed = false;
 
 		if (this.NextLevel)
 		{
@@ -148,14 +148,14 @@ public class TowerMerge : MonoBehaviour
 			const float power = 2f;
 
 
-			float k0 = Easing.StatefulPowerOut(mergeTime, Time.deltaTime, decay, power);
-			float k1 = Easing.StatefulPowerOut(mergeTime, Time.deltaTime, decay, power);
-			float k2 = Easing.PowerIn(0f, 1f, 2f, Mathf2.Unlerp(0.11f, 0.25f, mergeTime));
-			hasSlammed = k2 >= 1f;
+			float k0 = Easing.StatefulPowerOut(timeSinceMerge, Time.deltaTime, decay, power);
+			float k1 = Easing.StatefulPowerOut(timeSinceMerge, Time.deltaTime, decay, power);
+			float k2 = Easing.PowerIn(0f, 1f, 2f, Mathf2.Unlerp(0.11f, 0.25f, timeSinceMerge));
+			slammed = k2 >= 1f;
 
 			if (this.Tower1 != null)
 			{
-				this.Tower1.localPosition = Vector3.up * Easing.PowerIn(0f, 15f, 4f, Mathf2.Unlerp(0.6f, durationNext, mergeTime));
+				this.Tower1.localPosition = Vector3.up * Easing.PowerIn(0f, 15f, 4f, Mathf2.Unlerp(0.6f, durationNext, timeSinceMerge));
 
 				float power2 = 3;
 				float div = 7f;
@@ -163,12 +163,12 @@ public class TowerMerge : MonoBehaviour
 				float length = 0.35f;
 
 
-				float verticalScaling = Easing.PowerInOut(1f, 0.6f, power2, Mathf2.Unlerp(0.3f, 0.5f, mergeTime));
+				float verticalScaling = Easing.PowerInOut(1f, 0.6f, power2, Mathf2.Unlerp(0.3f, 0.5f, timeSinceMerge));
 
 
-				float time = Mathf.Max(0, mergeTime - 0.24f);
+				float time = Mathf.Max(0, timeSinceMerge - 0.24f);
 				float scale2 = 1f - length * Mathf.Sin(time * div2 * div) * Mathf.Pow(0.002f, time);
-				float horizontalScaling = Easing.PowerInOut(1f, 0.2f, 2f, Mathf2.Unlerp(0.5f, durationNext, mergeTime));
+				float horizontalScaling = Easing.PowerInOut(1f, 0.2f, 2f, Mathf2.Unlerp(0.5f, durationNext, timeSinceMerge));
 				float xzScale = scale2 * horizontalScaling;
 				float yScale = scale2 / horizontalScaling * verticalScaling;
 
@@ -177,7 +177,7 @@ public class TowerMerge : MonoBehaviour
 				
 				StatefulEaseRot(this.Tower1, Quaternion.Lerp(Quaternion.AngleAxis(20f, pivotAxis), Quaternion.identity, k2), k1);
 
-				if (mergeTime > 0.5f && !this.hasWarped)
+				if (timeSinceMerge > 0.5f && !this.hasWarped)
 				{
 					this.hasWarped = true;
 					if (this.Sound_Warp != null)
@@ -202,8 +202,8 @@ public class TowerMerge : MonoBehaviour
 				}
 			}
 
-			float deltaTime = mergeTime - Time.deltaTime;
-			if (mergeTime >= 0.4f && deltaTime < 0.4f)
+			float lastTime = timeSinceMerge - Time.deltaTime;
+			if (timeSinceMerge >= 0.4f && lastTime < 0.4f)
 			{
 				this.SmokeParticles.Emit(20);
 			}
@@ -213,12 +213,12 @@ public class TowerMerge : MonoBehaviour
 			const float decay = 0.3f;
 			const float power = 2f;
 
-			float k0 = Easing.StatefulPowerOut(mergeTime, Time.deltaTime, decay, power);
-			float k1 = Easing.StatefulPowerOut(mergeTime, Time.deltaTime, 0.2f, power);
-			float k2 = Easing.PowerIn(0f, 1f, 2f, Mathf2.Unlerp(0.2f, 0.4f, mergeTime));
-			hasSlammed = k2 >= 1f;
+			float k0 = Easing.StatefulPowerOut(timeSinceMerge, Time.deltaTime, decay, power);
+			float k1 = Easing.StatefulPowerOut(timeSinceMerge, Time.deltaTime, 0.2f, power);
+			float k2 = Easing.PowerIn(0f, 1f, 2f, Mathf2.Unlerp(0.2f, 0.4f, timeSinceMerge));
+			slammed = k2 >= 1f;
 
-			float scale = Easing.BackEase(0.7f, 1f, 1f, 1f - Mathf2.Unlerp(0.099999994f, 0.4f, mergeTime));
+			float scale = Easing.BackEase(0.7f, 1f, 1f, 1f - Mathf2.Unlerp(0.1f, 0.4f, timeSinceMerge));
 
             var rot1Pivot = this.NewTower.Pivot.rotation * Quaternion.Inverse(this.NewTower.Type.TowerPrefab.Pivot.rotation);
             var rot1Rot = (Quaternion.Inverse(this.OldTowerType.TowerPrefab.Pivot.parent.rotation) * rot1Pivot * this.OldTowerType.TowerPrefab.Pivot.rotation);
@@ -239,9 +239,9 @@ public class TowerMerge : MonoBehaviour
 			}
 		}
 
-		if (hasSlammed && !this.hasSlammed)
+		if (slammed && !this.hasSlammed)
 		{
-			this.hasSlammed = hasSlammed;
+			this.hasSlammed = slammed;
 			if (this.Sound_Slam != null)
 			{
 				this.Sound_Slam.Play(this.transform.position);
@@ -250,11 +250,11 @@ public class TowerMerge : MonoBehaviour
 
 		if (!this.NextLevel)
 		{
-			if (this.NewTower != null && mergeTime >= 0.4f)
+			if (this.NewTower != null && timeSinceMerge >= 0.4f)
 			{
 				const float power = 3f;
 
-				float k0 = Mathf.Clamp01((mergeTime - 0.4f) / (0.8f - 0.4f));
+				float k0 = Mathf.Clamp01((timeSinceMerge - 0.4f) / (0.8f - 0.4f));
 
 				this.NewTower.transform.localScale = Vector3.one * Easing.BubbleEase(0.4f, 1f, 1f, power, k0);
 
@@ -272,7 +272,7 @@ public class TowerMerge : MonoBehaviour
 					this.SmokeParticles.Emit(20);
 				}
 			}
-			if (mergeTime > 0.4f)
+			if (timeSinceMerge > 0.4f)
 			{
 				if (this.Tower1 != null)
 				{
@@ -287,7 +287,7 @@ public class TowerMerge : MonoBehaviour
 			}
 		}
 
-		if (mergeTime >= maxDuration)
+		if (timeSinceMerge >= maxDuration)
 		{
 			UnityEngine.Object.Destroy(this.gameObject, 0.4f);
 		}

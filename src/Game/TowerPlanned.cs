@@ -36,9 +36,9 @@ public class TowerPlanned : Tower
         base.OnDestroy();
     }
 
-    int getBulI(float time, float lastShotTime, float FireInterval)
+    int GetBulletIndex(float time, float lastShotTime, float fireInterval)
     {
-        return Mathf.Clamp(Mathf.CeilToInt((time - lastShotTime) / FireInterval), -5, 1);
+        return Mathf.Clamp(Mathf.CeilToInt((time - lastShotTime) / fireInterval), -5, 1);
     }
 
     public void Update()
@@ -93,8 +93,8 @@ public class TowerPlanned : Tower
                 if (_Projectile != null)
                 {
                     float interval = _Projectile.Interval;
-                    int sI = getBulI(Time.time - Time.deltaTime, hitTime, interval);
-                    int eI = getBulI(Time.time, hitTime, interval);
+                    int sI = GetBulletIndex(Time.time - Time.deltaTime, hitTime, interval);
+                    int eI = GetBulletIndex(Time.time, hitTime, interval);
                     for (int bulI = sI; bulI < eI; bulI++)
                     {
                         float bulTime = hitTime + bulI * interval;

@@ -106,31 +106,31 @@ public class WorldDrag : CameraDraggable
 
 	private Rect GetWorldRect(Vector2 relativeTo)
 	{
-		float a = float.MaxValue;
-		float a2 = float.MaxValue;
-		float d = float.MinValue;
-		float d2 = float.MinValue;
+		float xMin = float.MaxValue;
+		float yMin = float.MaxValue;
+		float xMax = float.MinValue;
+		float yMax = float.MinValue;
 		
 		for (int i = 0; i < 4; i++)
 		{
-			Vector2 vector = Mathf2.ProjectToY(Camera.ViewportPointToRay(_vdirs[i]), this.ContentHeight).XZ() - relativeTo;
-			a = Mathf.Min(a, vector.x);
-			a2 = Mathf.Min(a2, vector.y);
-			d = Mathf.Max(d, vector.x);
-			d2 = Mathf.Max(d2, vector.y);
+			Vector2 offset = Mathf2.ProjectToY(Camera.ViewportPointToRay(_vdirs[i]), this.ContentHeight).XZ() - relativeTo;
+			xMin = Mathf.Min(xMin, offset.x);
+			yMin = Mathf.Min(yMin, offset.y);
+			xMax = Mathf.Max(xMax, offset.x);
+			yMax = Mathf.Max(yMax, offset.y);
 
 		}
 		Rect rect = this.ContentArea;
-		a = rect.xMin - a;
-		d = rect.xMax - d;
-		a2 = rect.yMin - a2;
-		d2 = rect.yMax - d2;
-		if (a > d)
-			a = d = (a + d) / 2f;
-		if (a2 > d2)
-			a2 = d2 = (a2 + d2) / 2f;
+		xMin = rect.xMin - xMin;
+		xMax = rect.xMax - xMax;
+		yMin = rect.yMin - yMin;
+		yMax = rect.yMax - yMax;
+		if (xMin > xMax)
+			xMin = xMax = (xMin + xMax) / 2f;
+		if (yMin > yMax)
+			yMin = yMax = (yMin + yMax) / 2f;
 
-		return Rect.MinMaxRect(a, a2, d, d2);
+		return Rect.MinMaxRect(xMin, yMin, xMax, yMax);
 	}
 
 	private Vector3 ProjectToY(Vector3 origin, Vector3 direction, float yConst)
