@@ -31,9 +31,7 @@ public class AudioSourceRandomizer : MonoBehaviour
         if (Sources.Length == 0) return;
 
         lastPlayTime = Time.time;
-        AudioSource source = null;
-
-        source = Sources[lastPlayId++ % Sources.Length];
+        AudioSource source = Sources[lastPlayId++ % Sources.Length];
 
         source.transform.position = pos;
         if (PitchFrom != PitchTo)

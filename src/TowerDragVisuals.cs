@@ -38,10 +38,10 @@ public class TowerDragVisuals : MonoBehaviour
 			const float power = 2f;
 
 			float k0 = Mathf2.Unlerp(waitTime, time, this.TimeSinceFadeOut);
-			base.transform.localPosition = new Vector3(0, -1, 0) * Easing.PowerIn(0f, 2f, power, k0);
+			transform.localPosition = new Vector3(0, -1, 0) * Easing.PowerIn(0f, 2f, power, k0);
 			if (k0 >= 1f)
 			{
-				UnityEngine.Object.Destroy(base.gameObject);
+				Destroy(gameObject);
 			}
 		}
 	}

@@ -124,8 +124,7 @@ public class TowerLaser : Tower
 
         float dist = Vector3.Distance(pivotPosition, targetPosition);
         float hOffset = Mathf.Abs(Vector3.Dot(laserForward, (laserPosition - pivotPosition)));
-        Quaternion targetRotation = Quaternion.LookRotation(targetPosition - pivotPosition, Vector3.up) * Quaternion.AngleAxis(Mathf.Rad2Deg * (Mathf.Asin(Mathf.Clamp01(hOffset / dist))), Vector3.right) * Quaternion.identity;
-        return targetRotation;
+        return Quaternion.LookRotation(targetPosition - pivotPosition, Vector3.up) * Quaternion.AngleAxis(Mathf.Rad2Deg * (Mathf.Asin(Mathf.Clamp01(hOffset / dist))), Vector3.right) * Quaternion.identity;
     }
 
     public void LateUpdate()
@@ -320,11 +319,6 @@ public class TowerLaser : Tower
         localTargetPosition = (transform.worldToLocalMatrix * Stage.Path.transform.localToWorldMatrix).MultiplyPoint3x4(localTargetPosition);
         var dist = (localTargetPosition - Vector3.zero).sqrMagnitude;
         return dist > 5 * 5;
-    }
-
-    public TowerLaser()
-    {
-
     }
 
     bool PassedFrame(Repeater oldT, Repeater newT, float time)

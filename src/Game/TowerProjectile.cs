@@ -8,10 +8,6 @@ public class TowerProjectile : Tower
     private float shootTime;
     private Grunt target;
 
-    public TowerProjectile()
-    {
-    }
-
     public float TimeSinceShoot
     {
         get { return Time.time - shootTime; }

@@ -112,7 +112,6 @@ public class TowerSlot : MonoBehaviour {
     }
 
     public StageMeta.TowerMeta GetMeta() {
-        var meta = Tower != null ? Tower.GetMeta() : default(StageMeta.TowerMeta);
-        return meta;
+        return Tower != null ? Tower.GetMeta() : default(StageMeta.TowerMeta);
     }
 }

@@ -9,7 +9,7 @@ public class TowerDrag : MonoBehaviour
     public const float RequiredDragForTowerDrag = 16f;
     public const float RequiredDragForBoxOpen = 64f;
 
-    public TowerDrag.DragParameters Dragging;
+    public DragParameters Dragging;
     private TowerDragVisuals TowerDragVisuals;
 
     public AudioSourceRandomizer Sound_PickUp;
@@ -193,17 +193,17 @@ public class TowerDrag : MonoBehaviour
 			}
         return tower;
     }
-    private void StartDragging(TowerDrag.DragParameters.Modes mode)
+    private void StartDragging(DragParameters.Modes mode)
     {
         if (Dragging.Started)
             return;
 
         Dragging.Mode = mode;
 
-        if (mode == TowerDrag.DragParameters.Modes.Buff)
+        if (mode == DragParameters.Modes.Buff)
         {
         }
-        else if (mode == TowerDrag.DragParameters.Modes.Tower)
+        else if (mode == DragParameters.Modes.Tower)
         {
             Dragging.Gift = null;
             Tower tower = Dragging.Tower;
@@ -260,12 +260,12 @@ public class TowerDrag : MonoBehaviour
 				if (force > (1 + fmax) / 2)
 				{
 					Dragging.Tower = null;
-					StartDragging(TowerDrag.DragParameters.Modes.Buff);
+					StartDragging(DragParameters.Modes.Buff);
 				}
 				else
 				if (Dragging.Gift != null)
 				{
-					StartDragging(TowerDrag.DragParameters.Modes.Entity);
+					StartDragging(DragParameters.Modes.Entity);
 				}
 				else if (performance.TotalDrag > TowerDrag.RequiredDragForTowerDrag && Dragging.Tower != null)
 				{
@@ -301,15 +301,15 @@ public class TowerDrag : MonoBehaviour
 
 				switch (Dragging.Mode)
 				{
-					case TowerDrag.DragParameters.Modes.Tower:
+					case DragParameters.Modes.Tower:
 						UpdateDest();
 						break;
 
-					case TowerDrag.DragParameters.Modes.Buff:
+					case DragParameters.Modes.Buff:
 						Dragging.Stage.BuffArea(curPoint);
 						break;
 
-					case TowerDrag.DragParameters.Modes.Box:
+					case DragParameters.Modes.Box:
 						if (Dragging.Tower is TowerBox)
 						{
 							((TowerBox)Dragging.Tower).Open();
@@ -451,7 +451,7 @@ public class TowerDrag : MonoBehaviour
         {
             switch (Dragging.Mode)
             {
-                case TowerDrag.DragParameters.Modes.Tower:
+                case DragParameters.Modes.Tower:
                     Vector3 curPoint = ProjectMouseRay(Dragging.MouseRay);
                     Tower tower = Dragging.Tower;
 
@@ -548,7 +548,7 @@ public class TowerDrag : MonoBehaviour
             return;
         }
 
-        if (Dragging.Mode == TowerDrag.DragParameters.Modes.Entity)
+        if (Dragging.Mode == DragParameters.Modes.Entity)
         {
             if (Dragging.Gift != null)
             {
@@ -590,7 +590,7 @@ public class TowerDrag : MonoBehaviour
         if (Sound_Drop != null)
             Sound_Drop.Play();
 
-        if (tower != null && Dragging.Mode == TowerDrag.DragParameters.Modes.Tower)
+        if (tower != null && Dragging.Mode == DragParameters.Modes.Tower)
         {
             Stage stage = Dragging.Stage;
 
@@ -638,7 +638,7 @@ public class TowerDrag : MonoBehaviour
         {
             if (Dragging.Started)
             {
-                if (Dragging.Source != null && Dragging.Mode == TowerDrag.DragParameters.Modes.Tower)
+                if (Dragging.Source != null && Dragging.Mode == DragParameters.Modes.Tower)
                 {
                     Dragging.Source.Unlock();
                     Dragging.Source.Bind(Dragging.Tower, true);
@@ -655,7 +655,7 @@ public class TowerDrag : MonoBehaviour
     }
     private void ClearDragging()
     {
-        if (Dragging.Mode == TowerDrag.DragParameters.Modes.Buff && Dragging.Stage.BuffEntity != null)
+        if (Dragging.Mode == DragParameters.Modes.Buff && Dragging.Stage.BuffEntity != null)
             Dragging.Stage.BuffEntity.EndDrag();
 
         Dragging = null;

@@ -80,7 +80,7 @@ public class Reveal_TowerUnlocked : MonoBehaviour
             newTower.Pivot.localRotation = SourceTower.Pivot.localRotation;
 
             this.NameText.text = towerType.Name;
-            this.StatsText.text = string.Format("+{0}", Mathf.RoundToInt((float)SourceTower.EstimateIncomePerSecond()));
+            this.StatsText.text = string.Format("+{0}", Mathf.RoundToInt(SourceTower.EstimateIncomePerSecond()));
 
             this.Tower = newTower;
             this.Tower.enabled = false; // Dont shoot
