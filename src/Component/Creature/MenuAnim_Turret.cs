@@ -1,7 +1,7 @@
 using UnityEngine;
 
-public  class  MenuAnim_Turret : MonoBehaviour
+public class MenuAnim_Turret : MonoBehaviour
 {
-    public  RectTransform  Pivot;
-    public  RectTransform  FirePoint;
+    public RectTransform Pivot;
+    public RectTransform FirePoint;
 }
