@@ -70,7 +70,7 @@ public class SilhouetteAnim : MonoBehaviour {
 			
 			for (int b=bulletMin; b<bulletMax; b++) {
 				var instance = new BulletInstance();
-				instance.Visuals = UnityExt.Instantiate<RectTransform>(BulletPrefab, base.transform, true, false);
+				instance.Visuals = UnityExt.Instantiate(BulletPrefab, transform, true, false);
 				instance.SpawnTime = turretBurstBegin + b/5f;
 				instance.SpawnPosition = turret.FirePoint.position;
 				instance.SpawnForward = turret.FirePoint.up;
