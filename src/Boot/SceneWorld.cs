@@ -15,7 +15,7 @@ public static partial class SceneBuilder
     const float BaseCost = 100f;
     const float LevelGrowth = 2.5f;
     const float LaserInterval = 2f;
-    // SpawnerPlanned kills one grunt every 5 s for each planned tower, whatever its type (SLIPS 5.9).
+    // SpawnerPlanned kills one grunt every 5 s for each planned tower, whatever its type.
     const float PlannedInterval = 5f;
     const float BlackHoleInterval = 5f;
 
@@ -227,7 +227,7 @@ public static partial class SceneBuilder
         spawner.SpawnRandom = 1;
         stage.Spawner = spawner;
 
-        // The pod type is saved in the stage's metas; Interval 0 keeps it out of the income estimates (SLIPS 5.3).
+        // The pod type is saved in the stage's metas; Interval 0 keeps it out of the income estimates.
         var podType = Node<TowerType>("Drop Pod", stage.transform.Find("Types"));
         podType.TowerPrefab = MakePodPrefab();
         podType.FileId = "pod";

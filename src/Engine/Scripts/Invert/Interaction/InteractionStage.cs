@@ -232,13 +232,13 @@ public class InteractionStage : UIBehaviour, IDragHandler, IBeginDragHandler, IE
             }
         }
 
-        if ((int)interaction.Drag != (int)Interaction.RequiredTypes.Ignore)
+        if (interaction.Drag != Interaction.RequiredTypes.Ignore)
         {
             bool requireDrag = interaction.Drag == Interaction.RequiredTypes.Yes;
             CalculateScores(state.IsDragged, requireDrag, state.CanDrag != state.IsDragged, 1.1f, -1, ref score, ref minScore, ref maxScore);
         }
         
-        if ((int)interaction.Hold != (int)Interaction.RequiredTypes.Ignore)
+        if (interaction.Hold != Interaction.RequiredTypes.Ignore)
         {
             bool requireHold = interaction.Hold == Interaction.RequiredTypes.Yes;
 

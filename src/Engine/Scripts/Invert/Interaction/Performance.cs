@@ -256,13 +256,13 @@ public class Performance
         SendInteractionEvent(Behaviour, eventName);
     }
     
-    static readonly Type[] perfArr1 = new Type[] { typeof(Performance) };
+    static readonly Type[] eventParameterTypes = new Type[] { typeof(Performance) };
     bool CanReceiveEvent(MonoBehaviour behaviour, string eventName)
     {
-        return behaviour.GetType().GetMethod(eventName, perfArr1) != null;
+        return behaviour.GetType().GetMethod(eventName, eventParameterTypes) != null;
     }
 
-    static readonly object[] array1 = new object[1];
+    static readonly object[] eventArguments = new object[1];
     bool SendInteractionEvent(MonoBehaviour behaviour, string eventName, string fallback = null)
     {
         MethodInfo methodCache = null;
@@ -275,12 +275,12 @@ public class Performance
             try
             {
                 if (methodCache == null)
-                    methodCache = behaviour.GetType().GetMethod(eventName, perfArr1);
+                    methodCache = behaviour.GetType().GetMethod(eventName, eventParameterTypes);
 
                 if (methodCache != null)
                 {
-                    array1[0] = this;
-                    methodCache.Invoke(behaviour, array1);
+                    eventArguments[0] = this;
+                    methodCache.Invoke(behaviour, eventArguments);
                     return true;
                 }
                 else if (fallback != null)
