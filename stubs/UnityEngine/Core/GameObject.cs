@@ -19,8 +19,8 @@ namespace UnityEngine
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
-            bool rect = Array.IndexOf(components, typeof(RectTransform)) >= 0;
-            var t = rect ? new RectTransform() : new Transform();
+            bool wantsRectTransform = Array.IndexOf(components, typeof(RectTransform)) >= 0;
+            var t = wantsRectTransform ? new RectTransform() : new Transform();
             t.owner = this;
             this.components.Add(t);
             Engine.Register(this);
@@ -77,7 +77,7 @@ namespace UnityEngine
             if (type == typeof(RectTransform))
             {
                 if (!(transform is RectTransform))
-                    ((Transform)components[0]).ReplaceWith(new RectTransform());
+                    transform.ReplaceWith(new RectTransform());
                 return transform;
             }
             var c = (Component)Activator.CreateInstance(type, true);

@@ -121,10 +121,10 @@ namespace UnityEngine
         internal static void CopyFields(object from, object to, Dictionary<Object, Object> map)
         {
             foreach (var f in SerializedFields(from.GetType()))
-                f.SetValue(to, CopyValue(f.GetValue(from), f.FieldType, map, 0));
+                f.SetValue(to, CopyValue(f.GetValue(from), map, 0));
         }
 
-        static object CopyValue(object value, Type declared, Dictionary<Object, Object> map, int depth)
+        static object CopyValue(object value, Dictionary<Object, Object> map, int depth)
         {
             if (value == null)
                 return null;
@@ -145,7 +145,7 @@ namespace UnityEngine
             {
                 var copy = Array.CreateInstance(t.GetElementType(), array.Length);
                 for (int i = 0; i < array.Length; i++)
-                    copy.SetValue(CopyValue(array.GetValue(i), t.GetElementType(), map, depth + 1), i);
+                    copy.SetValue(CopyValue(array.GetValue(i), map, depth + 1), i);
                 return copy;
             }
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
@@ -154,7 +154,7 @@ namespace UnityEngine
                 var elementType = t.GetGenericArguments()[0];
                 foreach (var item in (IList)value)
                 {
-                    var copied = CopyValue(item, elementType, map, depth + 1);
+                    var copied = CopyValue(item, map, depth + 1);
                     if (copied != null || !typeof(Delegate).IsAssignableFrom(elementType))
                         list.Add(copied);
                 }

@@ -63,7 +63,7 @@ namespace UnityEngine
         Color GetColorValue(string name)
         {
             Color value;
-            return colors.TryGetValue(name, out value) ? value : new Color(0f, 0f, 0f, 0f);
+            return colors.TryGetValue(name, out value) ? value : Color.clear;
         }
 
         internal bool IsInstanceOf(Renderer renderer)

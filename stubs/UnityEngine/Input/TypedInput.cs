@@ -167,15 +167,15 @@ namespace UnityEngine
                 if (!ParseBool(value, out want))
                     return "error: '" + value + "' is not true or false";
                 if (toggle.isOn == want)
-                    return "set " + PathOf(go) + " = " + OnOff(toggle.isOn) + " (already)";
+                    return "set " + PathOf(go) + " = " + TrueFalse(toggle.isOn) + " (already)";
                 // The player taps the toggle to change it.
                 Vector2 point;
                 if (!ScreenPointOf(go, out point, out error))
                     return error;
                 string summary = Tap(point);
                 if (toggle.isOn != want)
-                    return "error: " + PathOf(go) + " stayed " + OnOff(toggle.isOn) + "; tap at " + Point(point) + ": " + summary;
-                return "set " + PathOf(go) + " = " + OnOff(toggle.isOn);
+                    return "error: " + PathOf(go) + " stayed " + TrueFalse(toggle.isOn) + "; tap at " + Point(point) + ": " + summary;
+                return "set " + PathOf(go) + " = " + TrueFalse(toggle.isOn);
             }
 
             var selectable = slider != null ? (Selectable)slider : field;
@@ -216,18 +216,18 @@ namespace UnityEngine
             if (words.Count == 3)
             {
                 string error;
-                var a = ResolveActive(Unquote(words[1].Text), out error);
-                if (a == null)
+                var fromObject = ResolveActive(Unquote(words[1].Text), out error);
+                if (fromObject == null)
                     return error;
-                var b = ResolveActive(Unquote(words[2].Text), out error);
-                if (b == null)
+                var toObject = ResolveActive(Unquote(words[2].Text), out error);
+                if (toObject == null)
                     return error;
                 if (paused)
                     return PausedError();
                 Vector2 from, to;
-                if (!ScreenPointOf(a, out from, out error) || !ScreenPointOf(b, out to, out error))
+                if (!ScreenPointOf(fromObject, out from, out error) || !ScreenPointOf(toObject, out to, out error))
                     return error;
-                return "drag " + PathOf(a) + " " + Point(from) + " to " + PathOf(b) + " " + Point(to) + ": " + DragPointer(from, to);
+                return "drag " + PathOf(fromObject) + " " + Point(from) + " to " + PathOf(toObject) + " " + Point(to) + ": " + DragPointer(from, to);
             }
             return "error: usage: drag PATH PATH | drag X Y X Y";
         }
@@ -360,7 +360,7 @@ namespace UnityEngine
                 }
                 else if (toggle != null)
                 {
-                    lines.Add("Toggle " + PathOf(t.gameObject) + " " + OnOff(toggle.isOn) + " " + Interactable(toggle));
+                    lines.Add("Toggle " + PathOf(t.gameObject) + " " + TrueFalse(toggle.isOn) + " " + Interactable(toggle));
                 }
                 else if (slider != null)
                 {
@@ -474,20 +474,20 @@ namespace UnityEngine
                 {
                     if (lastHit == null)
                         lastHit = entry.Value;
-                    string h = entry.Value != null ? PathOf(entry.Value) : "nothing";
-                    if (!hits.Contains(h))
-                        hits.Add(h);
+                    string hitPath = entry.Value != null ? PathOf(entry.Value) : "nothing";
+                    if (!hits.Contains(hitPath))
+                        hits.Add(hitPath);
                     continue;
                 }
-                string e = entry.Key + " " + PathOf(entry.Value);
-                if (e == previous)
+                string eventLine = entry.Key + " " + PathOf(entry.Value);
+                if (eventLine == previous)
                 {
                     repeat++;
                     continue;
                 }
                 if (previous != null)
                     events.Add(previous + (repeat > 1 ? " x" + repeat : ""));
-                previous = e;
+                previous = eventLine;
                 repeat = 1;
             }
             if (previous != null)
@@ -807,7 +807,7 @@ namespace UnityEngine
             return "(" + p.x.ToString("0.#", Invariant) + ", " + p.y.ToString("0.#", Invariant) + ")";
         }
 
-        static string OnOff(bool on)
+        static string TrueFalse(bool on)
         {
             return on ? "true" : "false";
         }

@@ -1,6 +1,6 @@
 // Stand-in for Unity's canvas update (engine stand-in): once a frame the layout groups place their children and the
 // graphics whose look changed rebuild their meshes. Unity does it after LateUpdate; here it runs as each frame starts
-// (what scripts see in a frame is the same), and again whenever the engine loop calls PerformUpdate.
+// (what scripts see in a frame is the same); the typed input lays the canvas out again before it reads a screen point.
 using System;
 using System.Collections.Generic;
 

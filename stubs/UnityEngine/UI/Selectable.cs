@@ -14,7 +14,7 @@ namespace UnityEngine.UI
             get
             {
                 var block = new ColorBlock();
-                block.normalColor = new Color(1f, 1f, 1f, 1f);
+                block.normalColor = Color.white;
                 block.disabledColor = new Color(200f / 255f, 200f / 255f, 200f / 255f, 128f / 255f);
                 return block;
             }

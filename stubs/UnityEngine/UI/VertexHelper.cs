@@ -39,13 +39,13 @@ namespace UnityEngine.UI
             var v = new UIVertex();
             v.color = color;
             v.position = new Vector3(bottomLeft.x, bottomLeft.y, 0);
-            v.uv0 = new Vector2(0, 0);
+            v.uv0 = Vector2.zero;
             vertices.Add(v);
             v.position = new Vector3(bottomLeft.x, topRight.y, 0);
             v.uv0 = new Vector2(0, 1);
             vertices.Add(v);
             v.position = new Vector3(topRight.x, topRight.y, 0);
-            v.uv0 = new Vector2(1, 1);
+            v.uv0 = Vector2.one;
             vertices.Add(v);
             v.position = new Vector3(topRight.x, bottomLeft.y, 0);
             v.uv0 = new Vector2(1, 0);
